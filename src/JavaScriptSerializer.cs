@@ -1,0 +1,6 @@
+namespace Local
+{
+    class JavaScriptSerializer
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace Local
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MainShell : Shell
+    {
+        /// <summary>
+        /// Builds the shell from its XAML; nothing else is set up here.
+        /// </summary>
+        public MainShell()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using Xamarin.Forms;
+
+namespace Local
+{
+	public partial class PlaceViewCell : ViewCell
+	{
+		public PlaceViewCell()
+		{
+			InitializeComponent();
+		}
+
+		protected override void OnBindingContextChanged()
+		{
+			base.OnBindingContextChanged();
+
+			Place Place0 = (Place)BindingContext;
+
+			// Refreshes the select icon on every rebind, since recycled cells would otherwise keep
+			// the previous place's state.
+			SelectClicked1(Place0);
+
+			if (Place0.Text == null || Place0.Text == "")
+			{
+				// An empty text collapses its row and returns early.
+				R1.Height = 0;
+				return;
+			}
+
+			R1.Height = GridLength.Auto;
+		}
+
+		private void ListListViewTapped(object Sender, EventArgs Args)
+		{
+			var Interface0 = DependencyService.Get<Interface0>();
+
+			// Taps are ignored while the platform reports action mode so selection does not also
+			// open the place.
+			if (Interface0.ActionMode())
+			{
+				return;
+			}
+
+			Grid Grid0 = (Grid)Sender;
+			Place Place0 = (Place)Grid0.Parent.BindingContext;
+
+			if (Place0.Name != null && Place0.Name != "")
+			{
+				App.BackF = "c";
+
+				Menu.GoTabbar(1);
+
+				// Switches to tab 1 before loading that tab's notes for this place name.
+				App.NotePage0.NoteListGet("a", Place0.Name, "t", true, "");
+			}
+		}
+
+		public void SelectClicked(object sender, EventArgs e)
+		{
+			AppLib.HapticLight();
+
+			Image Image0 = (Image)sender;
+			Place Place0 = (Place)Image0.Parent.BindingContext;
+
+			//control select
+			Place0.SelectF = !Place0.SelectF;
+
+			//show select
+			SelectClicked1(Place0);
+
+			App.PlacePage0.Select();
+		}
+
+		public void SelectClicked1(Place Contact0)
+		{
+			if (Contact0.SelectF)
+			{
+				SelectImage.Source = "ball_green_36.png";
+			}
+			else
+			{
+				SelectImage.Source = "circle_gray_36.png";
+			}
+		}
+
+		public async void Delete(Place Place0)
+		{
+			if (await App.PlacePage0.DisplayAlert("", "Remove " + Place0.Name + "?", "Yes", "No"))
+			{
+				// Removal happens only on "Yes" and is written out right after so the stored list
+				// matches the screen.
+				App.PlacePage0.PlaceList.Remove(Place0);
+
+				App.PlacePage0.ListWrite("p");
+			}
+		}
+
+		private void NameMenuImageTapped(object Sender, EventArgs Args)
+		{
+			Image Image0 = (Image)Sender;
+			Place Place0 = (Place)Image0.Parent.BindingContext;
+
+			Delete(Place0);
+		}
+	}
+}
