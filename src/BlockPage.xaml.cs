@@ -14,7 +14,6 @@ using Plugin.FirebasePushNotification;
 using Plugin.Media;
 using Newtonsoft.Json;
 using RestService;
-using ServiceSpecific;
 
 namespace Local {
   [XamlCompilation(XamlCompilationOptions.Compile)] public partial class BlockPage : ContentPage {

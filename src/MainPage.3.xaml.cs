@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using DurianCode.PlacesSearchBar;
 using Plugin.Contacts;
 using Plugin.Contacts.Abstractions;
 using Plugin.Geolocator;

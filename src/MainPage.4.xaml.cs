@@ -5,11 +5,9 @@ using System.Net.Http;
 using Plugin.InAppBilling;
 using System;
 using Plugin.Settings;
-using AiForms.Layouts;
 
 namespace Local
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainPage : ContentPage
     {
         Boolean DoneLoading = false;

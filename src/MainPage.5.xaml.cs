@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Local
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("MainPage.xaml")]
     public partial class MainPage : ContentPage
     {

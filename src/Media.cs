@@ -301,7 +301,7 @@ namespace Local
 
                 var uploadRequest = new TransferUtilityUploadRequest
                 {
-                    BucketName = "weegy1",
+                    BucketName = Constants.UrlAws.Substring(Constants.UrlAws.LastIndexOf('/') + 1),
                     Key = Folder + "/" + Filename,
                     InputStream = Stream1
                 };

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 namespace Local {
-internal class MessageTemplateSelector : DataTemplateSelector
+internal partial class MessageTemplateSelector : DataTemplateSelector
 {
     readonly DataTemplate MessageDataTemplate;
     readonly DataTemplate MarginDataTemplate;

@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using static Local.Constant;
+using static Local.Constants;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
@@ -9,7 +9,6 @@ using System.Net.Http;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.Runtime;
-using Stormlion.PhotoBrowser;
 using Plugin.InAppBilling;
 
 namespace Local

@@ -27,7 +27,7 @@ namespace Local
 			// The safe-area top inset is read only on iOS 11 or later; other platforms and older
 			// versions pass 0.
 			App.PageOnAppearing(this, Device.RuntimePlatform == "iOS" && Lib.Lib.ConvertDoubleString(DeviceInfo.VersionString) >= 11 ? ((ContentPage)this).On<iOS>().SafeAreaInsets().Top : 0, NewMainImage, NewNoteImage, TabbarGrid);
-			PageLib0 = new PageLib(PageGrid, ListListView, MenuStackLayout, CloseStackLayout, BackStackLayout, BlurStackLayout, TabGrid, TabbarGrid, TabLabel0, TabBoxView0, TabLabel1, TabBoxView1, null, null, TabStackLayout, 200, BlurStackLayout, App.HeightTitleTab);
+			PageLib0 = new PageLib(PageGrid, ListListView, MenuStackLayout, CloseStackLayout, BackStackLayout, BlurStackLayout, TabGrid, TabbarGrid, TabLabel0, TabBoxView0, TabLabel1, TabBoxView1, null, null, TabStackLayout, 200, BlurStackLayout, App.HeightTitleTab, null, 0);
 			ProfileLib0 = new ProfileLib(PageLib0, ListListView);
 			PageLib0.BackSet();
 			TabSettingsSet();

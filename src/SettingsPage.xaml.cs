@@ -238,7 +238,7 @@ namespace Local
                     if (i == 0) {
                         ProfileImage0.Source = ImageSource.FromStream(() => { return MediaFile0[i].GetStream(); });
                         App.ProfilePage0.ProfileImage0.Source = ImageSource.FromStream(() => { return MediaFile0[i].GetStream(); });
-                        UserPhoto = Media.FileGet(MediaFile0[i]);
+                        UserPhoto = Media.FileGet(MediaFile0[i], 0, App.SizeImageWidthSmall);
                     } else {
                         ProfileImage1.Source = ImageSource.FromStream(() => { return MediaFile0[i].GetStream(); });
                         App.ProfilePage0.ProfileImage1.Source = ImageSource.FromStream(() => { return MediaFile0[i].GetStream(); });

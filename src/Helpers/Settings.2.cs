@@ -9,7 +9,7 @@ namespace Local.Helpers
     /// after itself via nameof, so renaming a property orphans the value already saved under the
     /// old key.
     /// </summary>
-    public static class Settings
+    public static partial class Settings
     {
         private static ISettings AppSettings
         {

@@ -8,18 +8,8 @@ namespace Local.Helpers
     /// of your client applications. All settings are laid out the same exact way with getters
     /// and setters. 
     /// </summary>
-    public static class Settings
+    public static partial class Settings
     {
-        /// <summary>
-        /// Account
-        /// </summary>
-        public static string UserId
-        {
-            // An empty string is returned until a value has been stored, so callers test for ""
-            // rather than null.
-            get => AppSettings.GetValueOrDefault(nameof(UserId), "");
-            set => AppSettings.AddOrUpdateValue(nameof(UserId), value);
-        }
         public static string UserName
         {
             get => AppSettings.GetValueOrDefault(nameof(UserName), "");
@@ -29,11 +19,6 @@ namespace Local.Helpers
         {
             get => AppSettings.GetValueOrDefault(nameof(UserPhoto), "");
             set => AppSettings.AddOrUpdateValue(nameof(UserPhoto), value);
-        }
-        public static string Cookie
-        {
-            get => AppSettings.GetValueOrDefault(nameof(Cookie), "");
-            set => AppSettings.AddOrUpdateValue(nameof(Cookie), value);
         }
 
         /// <summary>
@@ -72,21 +57,6 @@ namespace Local.Helpers
             set => AppSettings.AddOrUpdateValue(nameof(LastLocationChangedMessages), value);
         }
 
-        /// <summary>
-        /// Miscellaneous
-        /// </summary>
-        public static bool IntroLocal
-        {
-            // Defaults to true, so a fresh install shows the Local intro until the user closes it.
-            get => AppSettings.GetValueOrDefault(nameof(IntroLocal), true);
-            set => AppSettings.AddOrUpdateValue(nameof(IntroLocal), value);
-        }
-        public static bool IntroQa
-        {
-            // Defaults to true for the same reason, and it is tracked separately from IntroLocal.
-            get => AppSettings.GetValueOrDefault(nameof(IntroQa), true);
-            set => AppSettings.AddOrUpdateValue(nameof(IntroQa), value);
-        }
         public static bool TermsAccepted
         {
             // Defaults to false, so terms count as unaccepted until a value is written.

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using LocalDevice;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Local.Tests
+{
+    /// <summary>
+    /// A server stand-in on 127.0.0.1 with a fresh data folder, and the phone stand-in (in this
+    /// process) pointed at it. Each test gets its own; Dispose switches both off.
+    /// </summary>
+    public class Harness : IDisposable
+    {
+        public string Url;
+        WebApplication Server0;
+
+        public Harness()
+        {
+            TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
+            Listener.Start();
+            int Port = ((IPEndPoint)Listener.LocalEndpoint).Port;
+            Listener.Stop();
+
+            Url = "http://127.0.0.1:" + Port;
+            Server0 = global::Server.Program.Start(Url, Folder());
+        }
+
+        public static string Folder()
+        {
+            string Folder0 = Path.Combine(Path.GetTempPath(), "local-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder0);
+            return Folder0;
+        }
+
+        /// <summary>Starts the phone with its own data folder at the given position (none: no location).</summary>
+        public string Start(string Data = null, string Latitude = "40.7128", string Longitude = "-74.0060")
+        {
+            Data ??= Folder();
+            Environment.SetEnvironmentVariable("LOCAL_SERVER", Url);
+            Environment.SetEnvironmentVariable("LOCAL_DATA", Data);
+            Environment.SetEnvironmentVariable("LOCAL_LATITUDE", Latitude);
+            Environment.SetEnvironmentVariable("LOCAL_LONGITUDE", Longitude);
+            Phone.Start();
+            return Data;
+        }
+
+        public void Dispose()
+        {
+            Phone.Stop();
+            Server0.StopAsync().Wait();
+            Server0.DisposeAsync().AsTask().Wait();
+        }
+    }
+}
