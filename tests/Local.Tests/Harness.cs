@@ -49,6 +49,22 @@ namespace Local.Tests
             return Data;
         }
 
+        /// <summary>Runs a command on the phone of this process, the element found by its label.</summary>
+        public static string Do(string Verb, string Label, string Rest = "")
+        {
+            return Phone.Do(Verb + " " + Screen.Num(Phone.Screen(), Label) + (Rest == "" ? "" : " " + Rest));
+        }
+
+        /// <summary>Signs a new user up through the sign-up page of this process's phone.</summary>
+        public static void SignUp(string User0, string Password = "pw")
+        {
+            Do("tap", "Sign Up");
+            Do("type", "(Username)", User0);
+            Do("type", "(Password)", Password);
+            Do("type", "(Email)", User0 + "@example.com");
+            Do("tap", "Sign Up");
+        }
+
         public void Dispose()
         {
             Phone.Stop();

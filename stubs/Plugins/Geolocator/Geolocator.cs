@@ -1,6 +1,7 @@
 // Stands in for Xam.Plugin.Geolocator (Plugin.Geolocator): the phone's position. It is the
 // device's LOCAL_LATITUDE/LOCAL_LONGITUDE (read at first use); the device's `move` calls
-// CrossGeolocator.Move, which raises PositionChanged while listening. No position = unavailable.
+// CrossGeolocator.Move, which raises PositionChanged while listening, as does every MinimumTime
+// of listening (a fix arrives even when the phone has not moved). No position = unavailable.
 using System;
 using System.Globalization;
 using System.Threading;
@@ -66,13 +67,19 @@ namespace Plugin.Geolocator
         public static void Move(double Latitude, double Longitude) => Geolocator0.Move(Latitude, Longitude);
 
         /// <summary>A fresh start of the device: no listener, the position read again from the environment.</summary>
-        public static void Reset() => Geolocator0 = new DeviceGeolocator();
+        public static void Reset()
+        {
+            Geolocator0.Timer0?.Dispose();
+            Geolocator0 = new DeviceGeolocator();
+        }
     }
 
     class DeviceGeolocator : IGeolocator
     {
         Position Position0;
         bool ReadF;
+        internal Timer Timer0;
+        SynchronizationContext Context0;
 
         public double DesiredAccuracy { get; set; } = 100;
         public bool IsGeolocationAvailable => Get() != null;
@@ -98,6 +105,8 @@ namespace Plugin.Geolocator
         public Task<bool> StartListeningAsync(TimeSpan MinimumTime, double MinimumDistance, bool IncludeHeading = false, ListenerSettings ListenerSettings = null)
         {
             IsListening = true;
+            Context0 = SynchronizationContext.Current;
+            Timer0 = new Timer(x => Context0?.Post(y => Fix(), null), null, MinimumTime, MinimumTime);
             return Task.FromResult(true);
         }
 
@@ -105,7 +114,12 @@ namespace Plugin.Geolocator
         {
             ReadF = true;
             Position0 = new Position(Latitude, Longitude);
-            if (IsListening)
+            Fix();
+        }
+
+        void Fix()
+        {
+            if (IsListening && Get() != null)
                 PositionChanged?.Invoke(this, new PositionEventArgs(Get()));
         }
     }
