@@ -94,6 +94,7 @@ namespace Local
 
                 CntTotal = Lib.Lib.ConvertIntString(x[0]);
                 CntRate = Lib.Lib.ConvertDoubleString(x[1]);
+                CntSec = 0;
 
                 // Show
 

@@ -283,6 +283,7 @@ namespace Local
         public string Status;
 
         DateTime PositionDate;
+        DateTime PositionDate1;//set when reported
         Position PositionSave;//set in PositionSet
         Position PositionSave1;
 
@@ -450,11 +451,12 @@ namespace Local
 				}
 			}
 
-			DateTime DateIntervalMax = DateTime.Now - new TimeSpan(0, 0, IntervalMax, 0);
-			var Ch = Event == "a" || Event == "n" || Distance >= ChangeFeet || PositionDate < DateIntervalMax;
+			DateTime DateIntervalMax = DateTime.Now - new TimeSpan(0, 0, 0, IntervalMax);
+			var Ch = Event == "a" || Event == "n" || Distance >= ChangeFeet || PositionDate1 < DateIntervalMax;
 			if (F && Ch)
             {
                 PositionSave1 = PositionSave;
+                PositionDate1 = DateTime.Now;
 
                 try
                 {

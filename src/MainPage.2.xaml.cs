@@ -548,9 +548,11 @@ namespace Local
         /// Local And Qa Customer Enter Functions
         public async System.Threading.Tasks.Task CustomerEnter()
         {
-            // Checks permission before anything is read, so a refused send leaves the entry
-            // unchanged.
+            // The typed text is read before the permission wait: SendButtonClicked goes on and
+            // puts the placeholder back meanwhile.
+            string SendEntryText0 = SendEntryText;
             if (!(await this.CustomerEnterPermission())) return;
+            SendEntryText = SendEntryText0;
             string ChatId, MessageId, Comment, Note = "";
             // A photo with no typed text, or only the placeholder, is sent with the text
             // "[Photo]".
@@ -636,10 +638,10 @@ namespace Local
 
                 if (LocationContactF == "l" || LocationContactF == "c")
                 {
-                    // A null position stops the send silently with no alert, though the message is
-                    // already shown locally.
+                    // Without a position the chat does not start: it goes back to inactive and the
+                    // user is told.
                     Plugin.Geolocator.Abstractions.Position Position0 = await App.Location0.PositionSetRetry("e");
-                    if (Position0 == null) return "";
+                    if (Position0 == null) { CustomerEnterTimeout1(); await DisplayAlert("", MessageFail, "OK"); return ""; }
                     Latitude = Position0.Latitude;
                     Longitude = Position0.Longitude;
                     if (LocationContactF == "l")
@@ -680,7 +682,10 @@ namespace Local
                     LocalCustomerEnterCallback(ReturnA, BegF);
                 }
                 else
+                {
+                    CustomerEnterTimeout1();
                     await DisplayAlert("", MessageFail, "OK");
+                }
             }
             else
             {
@@ -758,7 +763,10 @@ namespace Local
                     CustomerEnterCallback(SessionConversationId, ReturnA);
                 }
                 else
+                {
+                    CustomerEnterTimeout1();
                     await DisplayAlert("", MessageFail, "OK");
+                }
             }
             else
             {
@@ -774,9 +782,8 @@ namespace Local
 
         public async void LocalCustomerEnterCallback(List<string> ReturnA, bool BegF)
         {
-            // A reply that arrives after the chat ended is ignored. This early return skips
-            // SendMediaEnd2.
-            if (CustomerStatusAction != "Active") return;
+            // A reply that arrives after the chat ended is ignored; its photo is released.
+            if (CustomerStatusAction != "Active") { SendMediaEnd2(); return; }
 
             if (ReturnA[0] == "True")
             {

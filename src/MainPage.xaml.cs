@@ -308,8 +308,9 @@ namespace Local
             EntryCompleted1();
             if (SendEntryText == "") {
                 if (App.AppF == "q") SendEntryText = MessageDefaultQA; else SendEntryText = MessageDefaultLocal;
-                // An empty box disables send so the placeholder can't be sent.
-                SendButtonStatus1("0");
+                // An empty box disables send so the placeholder can't be sent, unless a photo is
+                // attached: it goes as "[Photo]".
+                if (SendStream == null) SendButtonStatus1("0");
             }
         }
 

@@ -366,7 +366,7 @@ namespace Local
             App.MainPageModal = new MainPage("m");
 
             App.BackF = "o";
-            App.MainPage0.AppSet(AppF, "", "");
+            App.MainPageModal.AppSet(AppF, "", "");
             App.MainPageModal.ContactSet("l", "", "", "", 0, 0, 0, Note0);
             await App.Menu0.Detail.Navigation.PushModalAsync(App.MainPageModal);
 

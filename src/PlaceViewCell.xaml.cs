@@ -46,9 +46,10 @@ namespace Local
 
 			if (Place0.Name != null && Place0.Name != "")
 			{
-				App.BackF = "c";
-
 				Menu.GoTabbar(1);
+
+				// Set after GoTabbar, which resets it, so the notes page shows Back to the places.
+				App.BackF = "c";
 
 				// Switches to tab 1 before loading that tab's notes for this place name.
 				App.NotePage0.NoteListGet("a", Place0.Name, "t", true, "");
