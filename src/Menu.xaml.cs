@@ -32,6 +32,8 @@ namespace Local
             if (App.LoginF == false)
             {
                 Login();
+                this.IsPresented = false;
+                App.MenuMaster0.ListView.SelectedItem = null;
                 return;
             }
 

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -28,6 +29,7 @@ namespace LocalDevice
         static ScreenWalker Walker;
         static PhoneServices Services;
         static Application App0;
+        static Dictionary<FieldInfo, object> AppStatics;
         static CancellationTokenSource PushStop;
         static readonly List<Dialog> Dialogs = new List<Dialog>();
         static readonly List<IDictionary<string, object>> Pushes = new List<IDictionary<string, object>>();
@@ -86,9 +88,14 @@ namespace LocalDevice
                 Constants.UrlGooglePlace = Server + "/maps/api/place";
                 Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", Server);
 
-                // A second start in the same process gets the app's static state fresh.
-                if (App0 != null)
-                    typeof(App).TypeInitializer?.Invoke(null, null);
+                // A second start in the same process gets the app's static state fresh: a static
+                // constructor runs once, so App's first values are kept and put back.
+                if (AppStatics == null)
+                    AppStatics = typeof(App).GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+                        .Where(x => !x.IsLiteral && !x.IsInitOnly).ToDictionary(x => x, x => x.GetValue(null) is Array A ? A.Clone() : x.GetValue(null));
+                else
+                    foreach (var Pair in AppStatics)
+                        Pair.Key.SetValue(null, Pair.Value is Array A ? A.Clone() : Pair.Value);
                 App0 = new App();
                 Loop.Drained = Walker.Track;
                 App0.SendStart();

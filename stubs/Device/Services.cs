@@ -1,6 +1,7 @@
 // Stands in for the app's platform project classes (Interface0, Interfaces.IMedia) on the phone.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Local;
 using SkiaSharp;
@@ -8,8 +9,9 @@ using SkiaSharp;
 namespace LocalDevice
 {
     /// <summary>
-    /// The app's Interface0 on this phone: the permissions the device keeps (all granted at start;
-    /// `revoke NAME` / `grant NAME`), haptics and notification alerts printed, no other app installed.
+    /// The app's Interface0 on this phone: the permissions the device keeps (all granted until
+    /// `revoke NAME`; the refused ones are kept in LOCAL_DATA/revoked across starts, as a phone keeps
+    /// them; `grant NAME`), haptics and notification alerts printed, no other app installed.
     /// </summary>
     public class PhoneServices : Interface0
     {
@@ -20,11 +22,22 @@ namespace LocalDevice
 
         public bool IsGranted(string Name) => Granted[Name];
 
+        static string RevokedFile => Path.Combine(Environment.GetEnvironmentVariable("LOCAL_DATA") is string F && F != "" ? F : Path.Combine(Path.GetTempPath(), "local-device"), "revoked");
+
+        public PhoneServices()
+        {
+            if (File.Exists(RevokedFile))
+                foreach (string Name in File.ReadAllLines(RevokedFile).Where(Granted.ContainsKey))
+                    Set(Name, false);
+        }
+
         public void Set(string Name, bool GrantedF)
         {
             Granted[Name] = GrantedF;
             if (Name == "contact")
                 Plugin.Contacts.CrossContacts.GrantedF = GrantedF;
+            Directory.CreateDirectory(Path.GetDirectoryName(RevokedFile));
+            File.WriteAllLines(RevokedFile, Names.Where(x => !Granted[x]));
         }
 
         void Asked(string Name) => Phone.Print("[permission] the app asks for " + Name + " (" + (Granted[Name] ? "granted" : "revoked") + ")");
