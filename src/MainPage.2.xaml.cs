@@ -605,7 +605,7 @@ namespace Local
 
             // The message is shown locally before the server call, so it appears even if the send
             // fails.
-            MiscConversationTextCustomer(App.AppF1, ChatId, MessageId, Comment, Note, SendFile, SendByte);
+            MiscConversationTextCustomer(App.AppF == "l" ? "l" : App.AppF1, ChatId, MessageId, Comment, Note, SendFile, SendByte);
             MessageLocationI += 1;
             SendEntryText = string.Empty;
             CustomerFormatSet("u");
