@@ -1113,12 +1113,13 @@ namespace Local
 
                 if (Place0 == null) { return; }
 
-                App.BackF = "c";
                 Menu.PopModalAsyncAll();
                 App.Menu0.Detail = App.MainCarousel0;
                 App.MainCarousel0.CurrentPage = App.MainPage0;
                 App.MainPage0.AppSet("l", "", "s");
                 App.MainPage0.ContactSet("p", "", "", Place0.Name, (Place0.RangeLatitudeMin + Place0.RangeLatitudeMax) / 2, (Place0.RangeLongitudeMin + Place0.RangeLongitudeMax) / 2, RangeGet(Place0), "Public message to " + Place0.Name);
+                // After AppSet, which resets it: Back and Leave return to the places.
+                App.BackF = "c";
                 App.Menu0.Detail.Focus();
                 return;
             }
@@ -1127,8 +1128,8 @@ namespace Local
 
             if (List0.Count == 0) { return; }
 
-            App.BackF = "c";
             Menu.GoMessage(string.Join(",", UserIds(List0)), string.Join(", ", List0.Select(o => o.Name)));
+            App.BackF = "c";
         }
 
         async void VideoTapped(object Sender, EventArgs Args)

@@ -46,13 +46,14 @@ namespace Local
 
 			if (Place0.Name != null && Place0.Name != "")
 			{
+				// Loads this place's notes before switching to tab 1, so the switch finds a list
+				// under way and does not start the "Me" list alongside it.
+				App.NotePage0.NoteListGet("a", Place0.Name, "t", true, "");
+
 				Menu.GoTabbar(1);
 
 				// Set after GoTabbar, which resets it, so the notes page shows Back to the places.
 				App.BackF = "c";
-
-				// Switches to tab 1 before loading that tab's notes for this place name.
-				App.NotePage0.NoteListGet("a", Place0.Name, "t", true, "");
 			}
 		}
 

@@ -67,7 +67,7 @@ namespace LocalDevice
                 return new MemoryStream(await Client.GetByteArrayAsync(Uri0, Token));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage on the device stand-in");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Store();
 
         public void OpenUriAction(Uri Uri0) => Phone.Print("[open] " + Uri0);
 
@@ -94,6 +94,24 @@ namespace LocalDevice
 
         public SizeRequest GetNativeSize(VisualElement View, double WidthConstraint, double HeightConstraint) =>
             new SizeRequest(new Size(100, 20));
+    }
+
+    /// <summary>The app's isolated storage (UriImageSource's cache): a folder in the device's data folder.</summary>
+    class Store : IIsolatedStorageFile
+    {
+        static string Full(string Path0) => Path.Combine(Environment.GetEnvironmentVariable("LOCAL_DATA") ?? Path.Combine(Path.GetTempPath(), "local-device"), "store", Path0);
+
+        public Task CreateDirectoryAsync(string Path0) => Task.FromResult(Directory.CreateDirectory(Full(Path0)));
+
+        public Task<bool> GetDirectoryExistsAsync(string Path0) => Task.FromResult(Directory.Exists(Full(Path0)));
+
+        public Task<bool> GetFileExistsAsync(string Path0) => Task.FromResult(File.Exists(Full(Path0)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string Path0) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(Path0))));
+
+        public Task<Stream> OpenFileAsync(string Path0, FileMode Mode, FileAccess Access) => Task.FromResult<Stream>(File.Open(Full(Path0), Mode, Access));
+
+        public Task<Stream> OpenFileAsync(string Path0, FileMode Mode, FileAccess Access, FileShare Share) => Task.FromResult<Stream>(File.Open(Full(Path0), Mode, Access, Share));
     }
 
     /// <summary>A phone's screen: 360 x 640, portrait.</summary>

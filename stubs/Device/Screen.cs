@@ -84,9 +84,9 @@ namespace LocalDevice
                 }
             }
 
+            // A list keeps its rows shown while its page is away (a carousel keeps its pages' views):
+            // coming back raises no ItemAppearing for rows that were on screen.
             var Lists = Visible(Front(true)).OfType<ListView>().ToList();
-            foreach (var List0 in Shown.Keys.Where(x => !Lists.Contains(x)).ToList())
-                Shown.Remove(List0);
             foreach (var List0 in Lists)
             {
                 try

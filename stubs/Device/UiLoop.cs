@@ -86,7 +86,8 @@ namespace LocalDevice
         }
 
         /// <summary>
-        /// Waits until the loop is idle: no queued work, nothing posted for a quiet period and no
+        /// Waits until the loop is idle: no queued work, nothing posted for a quiet period, no web
+        /// request of the app under way (a Task the app did not await may hold one) and no
         /// async void still awaiting (unless the app waits for the user: Waiting, or a longer quiet
         /// with no web request of the app under way).
         /// </summary>
@@ -104,7 +105,7 @@ namespace LocalDevice
                     Empty = Work.Count == 0 && !RunningF;
                     Since = Environment.TickCount64 - LastTicks;
                 }
-                if (Empty && Since >= QuietMs && (Volatile.Read(ref Operations) <= 0 || Waiting() || (Since >= QuietBusyMs && HttpWatch.InFlight == 0)))
+                if (Empty && Since >= QuietMs && ((Volatile.Read(ref Operations) <= 0 && HttpWatch.InFlight == 0) || Waiting() || (Since >= QuietBusyMs && HttpWatch.InFlight == 0)))
                     return true;
                 Thread.Sleep(20);
             }
