@@ -520,6 +520,9 @@ namespace Local
 
             NoteList = new ObservableCollection<Note>(NoteList1);
             NoteListView.ItemsSource = NoteList;
+
+            // The loads that stop early clear the list here: the pull-to-refresh spinner stops too
+            ListRefresh(false);
         }
 
 
@@ -918,6 +921,9 @@ left join Chat_User b on a.Conversation_Id=b.Chat_Id and b.User_Id='{0}'" + Wher
 
         public void NoteListAdd(string AppF, string InOut, string UserId, string UserName, string UserPhoto, string Text, string Note0, DateTime UpdateDate, string Location, string ChatId, bool NewF, ArrayList ImageFile, int CommentCount, string CommentF, string Flag, string Flag_Comment)
         {
+            // The QA list's chips are Answered/Unanswered: the Text and Media filters leave its rows alone
+            bool ShowTextF = NotePage.ShowTextF || ListF == "q", ShowMediaF = NotePage.ShowMediaF || ListF == "q";
+
             int Margin;
             string NewImage = "";
 

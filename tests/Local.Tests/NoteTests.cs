@@ -88,6 +88,10 @@ namespace Local.Tests
         static void Set(string Url, string UserId, string Column, string Xml) =>
             Get(Url, "AppServiceSet", "Key", App.KeyMethod, "Table", "Users", "Query", "User_Id='" + UserId + "'", "Data", Column + "|nstring|" + System.Net.WebUtility.UrlEncode(Xml));
 
+        /// <summary>A photo in the app's bucket, as the app uploads one with a message.</summary>
+        public static void Photo(string Url, string Name) =>
+            Client.PutAsync(Url + "/app-bucket1/file/" + Name, new ByteArrayContent(new byte[] { 1, 2, 3 })).Result.EnsureSuccessStatusCode();
+
         /// <summary>The server's rows for a query (the app's generic read), column 0 of each.</summary>
         public static List<string> Select(string Url, string Query, string Column) =>
             Get(Url, "AppServiceGet_A", "Key", App.KeyMethod, "Query", Query, "Data", Column + "|string", "F", "")
@@ -113,9 +117,11 @@ namespace Local.Tests
             return Start(Data, Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture), Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
+        /// <summary>Starts the phone; the notes' filter chips start as in a new process.</summary>
         public new string Start(string Data = null, string Latitude = "40.7128", string Longitude = "-74.0060")
         {
             Last = null;
+            NotePage.ShowTextF = NotePage.ShowMediaF = NotePage.ShowAnsweredF = NotePage.ShowUnansweredF = true;
             return base.Start(Data, Latitude, Longitude);
         }
 
@@ -255,6 +261,12 @@ namespace Local.Tests
             S = Act("pull", "[list]");
             Assert.Equal(26, Rows(S));
             Assert.Contains("came later", S);
+
+            // No saved places: the Places list stays empty and the pull ends.
+            On("tap", "[tap] Places");
+            S = Act("pull", "[list]");
+            Assert.Equal(0, Rows(S));
+            Assert.DoesNotContain("refreshing", S);
         }
 
         [Fact]
@@ -264,6 +276,7 @@ namespace Local.Tests
             string Ann = UserId, Bob = Web.User(Url, "bob", 40.7130, -74.0055);
             Web.Chat(Url, Bob, "bob", "just text", 40.7130, -74.0055, "c", Ann);
             Web.Chat(Url, Bob, "bob", "with photo", 40.7130, -74.0055, "c", Ann, Image: "PHOTO1_384_256_Large.png");
+            Web.Question(Url, Bob, "bob", "A question in words only");
 
             string S = Act("tap", "message_black");
             Assert.Contains("just text", S);
@@ -273,6 +286,11 @@ namespace Local.Tests
             Assert.Contains("with photo", S);
             Assert.True(Phone.Run(() => App.NotePage0.NoteList[1].ShowMediaF));
 
+            // The QA list has its own chips; the Text filter leaves its rows alone.
+            Assert.Contains("[label] A question in words only", On("tap", "[tap] QA"));
+            Assert.True(Phone.Run(() => App.NotePage0.NoteList[1].ShowTextF));
+
+            On("tap", "[tap] Me");
             On("tap", "[tap] + Text");
             S = On("tap", "[tap] - Media");
             Assert.Contains("just text", S);

@@ -31,9 +31,6 @@ namespace Local.Tests
             Act("pick", "Range", "1");
             Act("tap", "OK");
 
-            // The note inside both boxes shows the name of the first place.
-            Act("tap", "message_black");
-            Assert.Contains("[label] Corner, 156 feet away", On("tap", "[tap] Nearby"));
             Act("tap", "search_black");
             string S = On("tap", "[tap] Places");
             Assert.True(S.IndexOf("| Corner |") < S.IndexOf("| Office |"));
@@ -69,6 +66,7 @@ namespace Local.Tests
             Assert.Contains("== NotePage", S);
             Assert.Contains("[row] Office", S);
             Assert.Contains("inside the office", S);
+            Assert.Contains("[label] Office, 156 feet away", S);
             Assert.DoesNotContain("far away", S);
             Assert.Contains("[tap] back_black_96.png", S);
 

@@ -18,6 +18,7 @@ namespace Local.Tests
             StartAs("ann");
             string Ann = UserId, Bob = Web.User(Url, "bob", 40.7130, -74.0055);
             Web.Get(Url, "AppServiceSettingsSet", "Key", App.KeyMethod, "UserId", Ann, "User0", "ann", "Data", "First_Name|string|Ann|Last_Name|string|Lee|Company|string|Acme");
+            Web.Photo(Url, "PHOTO1_384_256_Large.png");
             string ChatId = Web.Chat(Url, Ann, "ann", "my photo", Lat, Lon, "c", Bob, Image: "PHOTO1_384_256_Large.png");
             Web.Get(Url, "AppServiceLocalCustomerWait_B", "ChatId", ChatId, "UserId", Bob);
             Web.Reply(Url, ChatId, Bob, "bob", "nice photo");
