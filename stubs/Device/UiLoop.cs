@@ -103,7 +103,7 @@ namespace LocalDevice
                 lock (Lock0)
                 {
                     Empty = Work.Count == 0 && !RunningF;
-                    Since = Environment.TickCount64 - LastTicks;
+                    Since = Environment.TickCount64 - Math.Max(LastTicks, HttpWatch.LastTicks);
                 }
                 if (Empty && Since >= QuietMs && ((Volatile.Read(ref Operations) <= 0 && HttpWatch.InFlight == 0) || Waiting() || (Since >= QuietBusyMs && HttpWatch.InFlight == 0)))
                     return true;
@@ -159,8 +159,12 @@ namespace LocalDevice
     static class HttpWatch
     {
         static int Count;
+        static long Ticks;
 
         public static int InFlight => Volatile.Read(ref Count);
+
+        /// <summary>When a request last started or ended: its answer still has to reach the app.</summary>
+        public static long LastTicks => Volatile.Read(ref Ticks);
 
         static HttpWatch()
         {
@@ -176,6 +180,7 @@ namespace LocalDevice
                             Interlocked.Increment(ref Count);
                         else if (Event.Key == "System.Net.Http.HttpRequestOut.Stop")
                             Interlocked.Decrement(ref Count);
+                        Volatile.Write(ref Ticks, Environment.TickCount64);
                     }));
             }));
         }
