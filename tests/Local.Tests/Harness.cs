@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Xml.Linq;
 using LocalDevice;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -70,13 +67,7 @@ namespace Local.Tests
         }
 
         /// <summary>Calls the server's web service as the app does (GET; Params "Name", "Value", ...), giving the reply's strings.</summary>
-        public List<string> Call(string Method, params string[] Params)
-        {
-            string Query = string.Concat(Params.Select((x, i) => i % 2 == 0 ? x + "=" : Uri.EscapeDataString(x) + "&"));
-            using HttpClient Client = new HttpClient();
-            string Xml = Client.GetStringAsync(Url + "/italkservice.asmx/" + Method + "?" + Query + "KeyService=" + Constants.KeyService).Result;
-            return XDocument.Parse(Xml).Root.Elements().Select(x => x.Value).ToList();
-        }
+        public List<string> Call(string Method, params string[] Params) => Web.Get(Url, Method, Params);
 
         public void Dispose()
         {
