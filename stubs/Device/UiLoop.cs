@@ -21,7 +21,11 @@ namespace LocalDevice
         readonly Thread Thread0;
         bool RunningF, StopF;
         long LastTicks = Environment.TickCount64;
+        long OuterTicks;                // when another thread (a request's answer) last posted
         int Operations;
+
+        /// <summary>True in whatever the loop runs and in the work that flows from it (a request's own threads).</summary>
+        public static readonly AsyncLocal<bool> InApp = new AsyncLocal<bool>();
 
         /// <summary>Called on the loop each time its queue runs empty.</summary>
         public Action Drained;
@@ -50,6 +54,8 @@ namespace LocalDevice
             {
                 Work.Enqueue((Callback, State));
                 LastTicks = Environment.TickCount64;
+                if (!IsLoopThread)
+                    OuterTicks = LastTicks;
                 Monitor.Pulse(Lock0);
             }
         }
@@ -98,14 +104,17 @@ namespace LocalDevice
             long Start = Environment.TickCount64;
             while (Environment.TickCount64 - Start < MaxMs)
             {
-                bool Empty;
+                bool Empty, Answered;
                 long Since;
                 lock (Lock0)
                 {
                     Empty = Work.Count == 0 && !RunningF;
                     Since = Environment.TickCount64 - Math.Max(LastTicks, HttpWatch.LastTicks);
+                    // The answer to a request the app made has been posted back (a busy
+                    // machine may take longer than the quiet period to do it).
+                    Answered = OuterTicks >= HttpWatch.AnswerTicks || Environment.TickCount64 - HttpWatch.AnswerTicks >= QuietBusyMs;
                 }
-                if (Empty && Since >= QuietMs && ((Volatile.Read(ref Operations) <= 0 && HttpWatch.InFlight == 0) || Waiting() || (Since >= QuietBusyMs && HttpWatch.InFlight == 0)))
+                if (Empty && Answered && Since >= QuietMs && ((Volatile.Read(ref Operations) <= 0 && HttpWatch.InFlight == 0) || Waiting() || (Since >= QuietBusyMs && HttpWatch.InFlight == 0)))
                     return true;
                 Thread.Sleep(20);
             }
@@ -124,6 +133,7 @@ namespace LocalDevice
         void Main()
         {
             SetSynchronizationContext(this);
+            InApp.Value = true;
             while (true)
             {
                 (SendOrPostCallback Callback, object State) Item;
@@ -159,12 +169,16 @@ namespace LocalDevice
     static class HttpWatch
     {
         static int Count;
-        static long Ticks;
+        static long Ticks, Answer;
+        static readonly HashSet<System.Net.Http.HttpRequestMessage> FromApp = new HashSet<System.Net.Http.HttpRequestMessage>();
 
         public static int InFlight => Volatile.Read(ref Count);
 
         /// <summary>When a request last started or ended: its answer still has to reach the app.</summary>
         public static long LastTicks => Volatile.Read(ref Ticks);
+
+        /// <summary>When a request the app made last ended: its answer is posted back to the UI thread.</summary>
+        public static long AnswerTicks => Volatile.Read(ref Answer);
 
         static HttpWatch()
         {
@@ -177,9 +191,19 @@ namespace LocalDevice
                         if (Request?.RequestUri?.AbsolutePath.StartsWith("/push/") != false)
                             return;
                         if (Event.Key == "System.Net.Http.HttpRequestOut.Start")
+                        {
                             Interlocked.Increment(ref Count);
+                            if (UiLoop.InApp.Value)
+                                lock (FromApp)
+                                    FromApp.Add(Request);
+                        }
                         else if (Event.Key == "System.Net.Http.HttpRequestOut.Stop")
+                        {
                             Interlocked.Decrement(ref Count);
+                            lock (FromApp)
+                                if (FromApp.Remove(Request))
+                                    Volatile.Write(ref Answer, Environment.TickCount64);
+                        }
                         Volatile.Write(ref Ticks, Environment.TickCount64);
                     }));
             }));
