@@ -33,7 +33,9 @@ namespace LocalDevice
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action Action0) => Loop.Post(_ => Action0(), null);
+        // The work of a phone switched off (a timer its app left running) stays with that phone, as it
+        // would end with its process.
+        public void BeginInvokeOnMainThread(Action Action0) => (UiLoop.Owner.Value ?? Loop).Post(_ => Action0(), null);
 
         public Ticker CreateTicker() => new VirtualTicker(Loop);
 

@@ -24,8 +24,8 @@ namespace LocalDevice
         long OuterTicks;                // when another thread (a request's answer) last posted
         int Operations;
 
-        /// <summary>True in whatever the loop runs and in the work that flows from it (a request's own threads).</summary>
-        public static readonly AsyncLocal<bool> InApp = new AsyncLocal<bool>();
+        /// <summary>The loop whose work this is: set in whatever a loop runs, it flows into the work that starts (a request's threads, a timer's).</summary>
+        public static readonly AsyncLocal<UiLoop> Owner = new AsyncLocal<UiLoop>();
 
         /// <summary>Called on the loop each time its queue runs empty.</summary>
         public Action Drained;
@@ -133,7 +133,7 @@ namespace LocalDevice
         void Main()
         {
             SetSynchronizationContext(this);
-            InApp.Value = true;
+            Owner.Value = this;
             while (true)
             {
                 (SendOrPostCallback Callback, object State) Item;
@@ -193,7 +193,7 @@ namespace LocalDevice
                         if (Event.Key == "System.Net.Http.HttpRequestOut.Start")
                         {
                             Interlocked.Increment(ref Count);
-                            if (UiLoop.InApp.Value)
+                            if (UiLoop.Owner.Value != null)
                                 lock (FromApp)
                                     FromApp.Add(Request);
                         }
