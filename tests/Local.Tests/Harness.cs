@@ -66,6 +66,21 @@ namespace Local.Tests
             Do("tap", "Sign Up");
         }
 
+        /// <summary>
+        /// Gives Get's value once Done holds for it, or after 10 s: an answer the app awaits may
+        /// reach it after the phone looked idle.
+        /// </summary>
+        public static T Until<T>(Func<T> Get, Func<T, bool> Done)
+        {
+            T Value = Get();
+            for (int i = 0; i < 50 && !Done(Value); i++)
+            {
+                System.Threading.Thread.Sleep(200);
+                Value = Get();
+            }
+            return Value;
+        }
+
         /// <summary>Calls the server's web service as the app does (GET; Params "Name", "Value", ...), giving the reply's strings.</summary>
         public List<string> Call(string Method, params string[] Params) => Web.Get(Url, Method, Params);
 

@@ -193,9 +193,10 @@ namespace Local.Tests
             Assert.DoesNotContain("far away", S);
             Assert.DoesNotContain("to me", S);
 
-            // demo_admin's dot on a new note sends the canned reply.
+            // demo_admin's dot on a new note sends the canned reply; the cleared dot shows by its
+            // name (bob's own picture may be an orange ball too).
             S = On("tap", "[tap] ball_orange_36.png");
-            Assert.DoesNotContain("ball_orange_36.png", S);
+            Assert.Contains("[tap] NewImage", S);
             Assert.Contains("Go to the menu and select QA", Web.Get(Url, "AppServiceLocalCustomerWait_B", "ChatId", Near, "UserId", Bob)[2]);
 
             S = On("tap", "[label] bob nearby");

@@ -113,7 +113,8 @@ namespace Local.Tests
             // The nearby range reaches the nearest public note, at bob's.
             Web.Chat(Url, Web.User(Url, "dan", 40.7140, -74.0060), "dan", "hi", 40.7130, -74.0055);
 
-            string S = Act("tap", "search_black");
+            Act("tap", "search_black");
+            string S = Until(() => Act("show"), x => x.Contains("[tap] bob"));
             Assert.Contains("[tap] bob", S);
             Assert.Contains("[tap] carl", S);
             Assert.DoesNotContain("far", S);
@@ -128,6 +129,7 @@ namespace Local.Tests
             Assert.Contains("[tap] carl", Act("tap", "OK"));
 
             On("tap", "[tap] Nearby");
+            Until(() => Act("show"), x => x.Contains("[tap] bob"));
             Assert.Contains("== ProfilePage", On("tap", "[tap] bob"));
             On("tap", "[tap] + Contact");
             On("tap", "[tap] back_black_96.png");

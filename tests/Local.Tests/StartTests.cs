@@ -116,7 +116,7 @@ namespace Local.Tests
 
             Age(61);
             Phone.Do("move 40.7128 -74.0060");
-            Assert.NotEqual(Date, Position()[0]);
+            Assert.NotEqual(Date, Until(() => Position()[0], x => x != Date));
         }
 
         [Fact]
