@@ -38,8 +38,8 @@ namespace Local
         // Links to the stores (this app and the video chat app)
         public static string UrlApple = "https://store.example/apple/local";
         public static string UrlGoogle = "https://store.example/google/local";
-        public static string UrlLiveApple = "https://store.example/apple/windowpane";
-        public static string UrlLiveGoogle = "https://store.example/google/windowpane";
+        public static string UrlLiveApple = "https://store.example/apple/video";
+        public static string UrlLiveGoogle = "https://store.example/google/video";
 
         // Layout
         public static double Top = 0, BottomMargin = -40;

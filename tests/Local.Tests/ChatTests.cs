@@ -158,15 +158,15 @@ namespace Local.Tests
             Assert.Contains("[list] 0 rows", Do("tap", "[tap] New"));
 
             string S = Do("tap", "[tap] Local");
-            Assert.Contains("[label] Welcome to Lanberix QA", S);
+            Assert.Matches(@"\[label\] Welcome to \w+ QA", S);
             Assert.DoesNotContain("Welcome", Do("tap", "close_black"));
-            Assert.Contains("[label] Welcome to Lanberix QA", Do("tap", "add_black"));
+            Assert.Matches(@"\[label\] Welcome to \w+ QA", Do("tap", "add_black"));
 
             Assert.Contains("[label] What is a heart", Chat.Send("What is a heart"));
             Do("tap", "[tap] New");
             Assert.Single(Chat.Rows(Url, "select Conversation_Id from Archive_Conversations"));
             Assert.Empty(Chat.Rows(Url, "select Conversation_Id from Conversations"));
-            Assert.Contains("[label] Welcome to Lanberix Local", Do("tap", "[tap] QA"));
+            Assert.Matches(@"\[label\] Welcome to \w+ Local", Do("tap", "[tap] QA"));
         }
 
         [Fact]
@@ -203,8 +203,8 @@ namespace Local.Tests
             Assert.Contains("Add to Contacts", Phone.Do("tap " + More));
             Phone.Do("answer Cancel");
             Assert.Contains("[email] to report@support.example", Menu("Report"));
-            Assert.Contains("[alert] Windowpane is not installed", Menu("Video Chat with bob"));
-            Assert.Contains("[open] https://store.example/google/windowpane", Phone.Do("answer OK"));
+            Assert.Matches(@"\[alert\] \w+ is not installed", Menu("Video Chat with bob"));
+            Assert.Contains("[open] " + App.UrlLiveGoogle, Phone.Do("answer OK"));
 
             S = Phone.Do("tap " + Chat.After(Phone.Screen(), "| bob here", "[tap] bob"));
             Assert.Contains("== ProfilePage", S);

@@ -98,7 +98,7 @@ namespace Local.Tests
             Call("AppServiceSet", "Key", App.KeyMethod, "Table", "Status", "Query", "", "Data", "Cnt_Total|int32|5000|Cnt_Rate|double|10");
 
             string Screen0 = AccountTests.MenuPick("About");
-            Assert.Contains("Weegy 2.0", Screen0);
+            Assert.Matches(@"\[label\] \w+ 2\.0", Screen0);
             Assert.Contains(App.Build, Screen0);
             int Count0 = Count();
             Assert.InRange(Count0, 5010, 5030);

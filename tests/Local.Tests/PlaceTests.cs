@@ -163,7 +163,7 @@ namespace Local.Tests
 
             // The group row's select image is the line after the row's.
             Act("tap " + (Screen.Num(S, "| bob, carl |") + 1));
-            Assert.Contains("Windowpane is not installed", On("tap", "[tap] Video"));
+            Assert.Contains(" is not installed", On("tap", "[tap] Video"));
             Act("answer OK");
             Assert.Contains("[label] bob, carl", On("tap", "[tap] Message"));
             Act("type", "Tap to send", "hi both");

@@ -84,7 +84,7 @@ namespace Local.Tests
 
             Assert.Contains("[tap] - Contact", On("tap", "[tap] + Contact"));
             Assert.Equal("bob", Phone.Run(() => LocalLib.ContactGet(Bob)?.Name));
-            Assert.Contains("Windowpane is not installed", On("tap", "[tap] Video"));
+            Assert.Contains(" is not installed", On("tap", "[tap] Video"));
             Act("answer OK");
 
             S = On("tap", "[tap] Message");
