@@ -274,8 +274,11 @@ public class Service
 
     // ---- QA
 
-    // A question, or the asker's follow-up. No AI answers here: it always waits for an expert.
-    // Reply: [0] "Wait", [1] conversation id, [2] rows, [3] turn, [5] experts told ("" none), [8] the Key sent.
+    // A question, or the asker's follow-up. No AI answers here: a new question (without a photo)
+    // whose text, trimmed and in any case, is that of an earlier question (open or archived) that
+    // another user answered gets that answer at once, stored as a message of its writer ("True");
+    // any other waits for an expert, and the experts are told.
+    // Reply: [0] "True" or "Wait", [1] conversation id, [2] rows, [3] turn, [5] experts told ("" none), [8] the Key sent.
     List<string> CustomerEnter(bool Beg)
     {
         string Id = Beg ? NewId() : Q("ConversationId"), Asker = Q("CustomerId"), Key = Q("Key");
@@ -289,9 +292,20 @@ public class Service
                 Id, Asker, Q("CustomerName"), Now(), Text);
             Exec("update Users set Count_Question=Count_Question+1 where User_Id=@0", Asker);
         }
-        int Told = Post(Id, "q", Asker, Q("CustomerName"), Photo, NewId(), Text, Image, null, null, "");
+        var A = Beg && Image == "" ? Answer(Text) : null;
+        int Told = Post(Id, "q", Asker, Q("CustomerName"), Photo, NewId(), Text, Image, null, null, "", A == null);
+        if (A != null)
+        {
+            Post(Id, "q", S(A["User_Id"]), S(A["User_Name"]), S(A["User_Photo"]), NewId(), S(A["Comment"]), S(A["Image_File"]), null, null, "", false);
+            return L("True", Id, ChatRows(Id, ""), "c", "", "", "", "", Key);
+        }
         return L("Wait", Id, ChatRows(Id, ""), "u", "", Told > 0 ? Told.ToString() : "", "", "", Key);
     }
+
+    // The first answer by another user to the latest earlier question of the same text (null when none).
+    Dictionary<string, object> Answer(string Text) =>
+        Rows("select m.*, c.Conversation_Text from Chat_Message m join (select Conversation_Id, Customer_Id, Conversation_Text, Create_Date from Conversations union all select Conversation_Id, Customer_Id, Conversation_Text, Create_Date from Archive_Conversations) c on m.Chat_Id=c.Conversation_Id where m.User_Id<>c.Customer_Id and m.Flag<>'d' order by c.Create_Date desc, m.Id")
+            .FirstOrDefault(r => string.Equals(S(r["Conversation_Text"]).Trim(), Text.Trim(), StringComparison.OrdinalIgnoreCase));
 
     // [2] the messages before the first one sent through the Local route (all when none),
     // [3] turn: "u" when the asker wrote last, [4] "End" when the conversation was removed.
@@ -334,8 +348,8 @@ public class Service
     // ---- Messages, participants, pushes
 
     // Stores a message (not an empty one), updates its chat or conversation and the sender's
-    // Chat_User row, and tells the other participants. Returns how many were told.
-    int Post(string ChatId, string AppF, string UserId, string UserName, string UserPhoto, string MessageId, string Text, string Image, double? Lat, double? Lon, string Note)
+    // Chat_User row, and (unless Tell is false) tells the other participants. Returns how many were told.
+    int Post(string ChatId, string AppF, string UserId, string UserName, string UserPhoto, string MessageId, string Text, string Image, double? Lat, double? Lon, string Note, bool Tell = true)
     {
         if (Text == "" && Image == "") return 0;
         string Date = Now(), T = ConvTable(ChatId);
@@ -353,6 +367,7 @@ public class Service
             Exec("update " + T + " set Comment_Date=@2, " + Images + ", Comment_Count1=1+(select count(*) from Chat_Message where Chat_Id=@0 and User_Id<>Customer_Id) where Conversation_Id=@0", ChatId, Image, Date);
             if (UserId != Asker) StatusSet();
         }
+        if (!Tell) return 0;
         string Body = Text != "" ? Text : "[Photo]";
         int N = 0;
         var To = Rows("select User_Id from Chat_User where Chat_Id=@0 and User_Id<>@1 and LeaveF<>'l'", ChatId, UserId).Select(r => S(r["User_Id"])).ToList();

@@ -27,15 +27,19 @@ namespace Local.Tests
         [Fact]
         public void LiveExpertAskedForThenTheExpertTimeout()
         {
+            // bob answered carl's question as an expert; ann asks it again and gets his answer at once.
+            string Bob = Web.User(Url, "bob", 40.7130, -74.0055), Carl = Web.User(Url, "carl", 40.7130, -74.0055);
+            Web.Reply(Url, Web.Question(Url, Carl, "carl", "Anyone awake?"), Bob, "bob", "Yes, right here.");
+            Push(Bob);
             Known("ann");
             Do("tap", "[tap] Local");
-            Chat.Send("Anyone awake?");
+            string S = Chat.Send(" anyone AWAKE? ");
+            Assert.Contains("[label] Yes, right here.", S);
+            Assert.DoesNotContain("I need help from an expert", S);
 
-            // The stand-in never answers by itself; this is the note an answer brings (CustomerEnterCallback "True").
-            Phone.Run(() => App.MainPage0.MiscConversationTextNote(App.AppF1, "", "Not a good answer?", "CustomerRate", "Click here for a live expert."));
             Assert.Contains("Please hold on while I contact an expert.", Do("tap", "Click here for a live expert."));
-            Chat.WaitFor("An expert is not available now");
-            Assert.Equal(new[] { "-1" }, Chat.Rows(Url, "select Rating from Conversations"));
+            Assert.Contains("anyone AWAKE?", Until(() => Push(Bob), x => x.Contains("anyone AWAKE?")));
+            Assert.Equal(new[] { "-1" }, Chat.Rows(Url, "select Rating from Conversations where Customer_Name='ann'"));
 
             // The expert timer (100 s) runs out now.
             var Clock = typeof(App).Assembly.GetType("Lib.Lib").GetField("Clock", BindingFlags.NonPublic | BindingFlags.Static);
@@ -43,6 +47,9 @@ namespace Local.Tests
             Assert.True(Phone.WaitFor(() => App.MainPage0.CustomerStatusAction == "Inactive", 5000));
             Assert.Single(Chat.Rows(Url, "select Conversation_Id from Archive_Conversations"));
         }
+
+        /// <summary>Takes the pushes queued for a user made by Web.User.</summary>
+        string Push(string UserId) => new System.Net.Http.HttpClient().GetStringAsync(Url + "/push/token-" + UserId).Result;
 
         [Fact]
         public void QuestionTypedWithoutLocationIsSent()
