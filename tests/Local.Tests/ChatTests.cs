@@ -163,8 +163,9 @@ namespace Local.Tests
             Assert.Matches(@"\[label\] Welcome to \w+ QA", Do("tap", "add_black"));
 
             Assert.Contains("[label] What is a heart", Chat.Send("What is a heart"));
-            Do("tap", "[tap] New");
-            Assert.Single(Chat.Rows(Url, "select Conversation_Id from Archive_Conversations"));
+            Until(() => Phone.Run(() => App.MainPage0.SessionConversationId), x => x != "");
+            Assert.Contains("[list] 0 rows", Do("tap", "[tap] New"));
+            Assert.Single(Until(() => Chat.Rows(Url, "select Conversation_Id from Archive_Conversations"), x => x.Count > 0));
             Assert.Empty(Chat.Rows(Url, "select Conversation_Id from Conversations"));
             Assert.Matches(@"\[label\] Welcome to \w+ Local", Do("tap", "[tap] QA"));
         }
