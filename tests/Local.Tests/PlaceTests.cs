@@ -46,7 +46,8 @@ namespace Local.Tests
             Act("type", "(Password)", "pw");
             Act("tap", "Login");
             Act("tap", "search_black");
-            S = On("tap", "[tap] Places");
+            On("tap", "[tap] Places");
+            S = Until(() => Act("show"), x => x.Contains("| Office |"));
             Assert.Contains("| Office |", S);
             Assert.DoesNotContain("| Corner |", S);
         }
