@@ -23,6 +23,7 @@ public partial class ContactViewCell : ViewCell
         base.OnBindingContextChanged();
 
         Contact Contact0 = (Contact)this.BindingContext;
+        if (Contact0 == null) return;
 
         // Select/unselect
         SelectClicked1(Contact0);

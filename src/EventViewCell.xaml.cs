@@ -22,6 +22,7 @@ public partial class EventViewCell : ViewCell
         base.OnBindingContextChanged();
 
         Event Event0 = (Event)this.BindingContext;
+        if (Event0 == null) return;
 
         // UserPhoto
         if (Event0.UserPhoto != null && Event0.UserPhoto != "")

@@ -57,7 +57,7 @@ namespace Local
         async Task<String> Forgot(string Email)
         {
             RestService.RestService rs = new RestService.RestService(Constants.UrlRest);
-            List<String> resultForgot = await rs.Get("AppServiceForgot", "Email=" + Email);
+            List<String> resultForgot = await rs.Get("AppServiceForgot", "Email=" + Uri.EscapeDataString(Email ?? ""));
             if (resultForgot != null && resultForgot.Count > 1)
             {
 

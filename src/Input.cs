@@ -28,6 +28,8 @@ namespace Local
             string[] Result = new string[4];
 
             PickerB Picker0 = null;
+            // Set by the first OK or Cancel, so a second tap before the page has closed does nothing.
+            bool CloseF = false;
 
             TaskCompletionSource<string[]> Tcs0 = new TaskCompletionSource<string[]>();
 
@@ -129,6 +131,7 @@ namespace Local
 
             BtnSave.Clicked += async (s, e) =>
             {
+                if (CloseF) return;
                 if (Required0)
                 {
                     if (InputEntry0.Text == "")
@@ -165,6 +168,7 @@ namespace Local
                     }
                 }
 
+                CloseF = true;
                 Result[0] = InputEntry0.Text;
                 Result[1] = InputEntry1.Text;
                 Result[2] = InputEntry2.Text;
@@ -190,6 +194,8 @@ namespace Local
 
             BtnAccountPostCancel.Clicked += async (s, e) =>
             {
+                if (CloseF) return;
+                CloseF = true;
                 Result[0] = null;
                 Result[1] = null;
                 Result[2] = null;

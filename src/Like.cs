@@ -50,9 +50,9 @@ namespace Local
             }
             else
             {
-                // Unliking only removes from the current set, so an id still in the other set
-                // keeps reading as liked.
-                LikeHashSet[Helpers.Settings.LikeHashSetI].Remove(MessageId);
+                // Unliking removes the id from both sets, as Get reads either.
+                LikeHashSet[0].Remove(MessageId);
+                LikeHashSet[1].Remove(MessageId);
             }
             // Changes reach settings only every tenth call. Up to nine changes stay in memory
             // until Write is called.

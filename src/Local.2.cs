@@ -179,7 +179,7 @@ namespace Local
             try
             {
                 var X = new RestService.RestService(Constants.UrlRest);
-                List<string> Values = await X.Get("AppServiceLocalHeartAdd", "AppF=" + AppF + "&ProfileId=" + ProfileId + "&ProfileUserName=" + ProfileUserName + "&ChatId=" + ChatId + "&UserId=" + UserId + "&UserName=" + UserName + "&UserPhoto=" + UserPhoto + "&Comment=" + System.Net.WebUtility.UrlEncode(Comment) + "&MessageId=" + MessageId);
+                List<string> Values = await X.Get("AppServiceLocalHeartAdd", "AppF=" + AppF + "&ProfileId=" + ProfileId + "&ProfileUserName=" + Uri.EscapeDataString(ProfileUserName) + "&ChatId=" + ChatId + "&UserId=" + UserId + "&UserName=" + Uri.EscapeDataString(UserName) + "&UserPhoto=" + UserPhoto + "&Comment=" + System.Net.WebUtility.UrlEncode(Comment) + "&MessageId=" + MessageId);
 
                 if (Values != null && Values.Count != 0)
                     Return = Values[0];
@@ -198,7 +198,7 @@ namespace Local
             try
             {
                 var X = new RestService.RestService(Constants.UrlRest);
-                List<string> Values = await X.Get("AppServiceLocalHeartBuy", "Key=" + App.KeyMethod + "&UserId=" + UserId + "&UserName=" + UserName + "&ProductF=" + ProductF + "&Count=" + Count.ToString() + "&AmountTotal=" + AmountTotal.ToString());
+                List<string> Values = await X.Get("AppServiceLocalHeartBuy", "Key=" + App.KeyMethod + "&UserId=" + UserId + "&UserName=" + Uri.EscapeDataString(UserName) + "&ProductF=" + ProductF + "&Count=" + Count.ToString() + "&AmountTotal=" + AmountTotal.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
                 if (Values != null && Values.Count != 0)
                     Return = Values[0];
@@ -312,8 +312,8 @@ namespace Local
                 }
 
                 CrossGeolocator.Current.DesiredAccuracy = AccuracyMeters;
-                Start();
                 Enabled = true;
+                Start();
             }
             catch
             {
@@ -325,9 +325,18 @@ namespace Local
             return true;
         }
 
+        // A failed start is caught here, as Beg's own failures are: the next Beg tries again.
         public async void Start()
         {
-            await StartListening();
+            try
+            {
+                await StartListening();
+            }
+            catch
+            {
+                Enabled = false;
+                Status = "x";
+            }
         }
 
         async Task StartListening()
@@ -383,7 +392,7 @@ namespace Local
                 try
                 {
                     var X = new RestService.RestService(Constants.UrlRest);
-                    List<string> Values = await X.Get("AppServiceLocalLocationSet", "UserId=" + U + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&Event=t" + "&Latitude=" + PositionSave.Latitude.ToString() + "&Longitude=" + PositionSave.Longitude.ToString());
+                    List<string> Values = await X.Get("AppServiceLocalLocationSet", "UserId=" + U + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&Event=t" + "&Latitude=" + PositionSave.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&Longitude=" + PositionSave.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 catch { }
             }
@@ -461,7 +470,9 @@ namespace Local
                 try
                 {
 					var X = new RestService.RestService(Constants.UrlRest);
-                    List<string> Values = await X.Get("AppServiceLocalLocationSet", "UserId=" + UserId0 + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&Event=" + Event + "&Latitude=" + PositionSave.Latitude.ToString() + "&Longitude=" + PositionSave.Longitude.ToString());
+                    List<string> Values = await X.Get("AppServiceLocalLocationSet", "UserId=" + UserId0 + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&Event=" + Event + "&Latitude=" + PositionSave.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&Longitude=" + PositionSave.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    // No answer: the position counts as not reported, so the next fix reports it.
+                    if (Values.Count == 0) PositionSave1 = null;
                 }
                 catch { }
             }
@@ -628,7 +639,7 @@ namespace Local
             var num2 = targetCoordinates.Longitude * (Math.PI / 180.0) - num1;
 
             double k = Math.Sin(d1) * Math.Sin(d2) + Math.Cos(d1) * Math.Cos(d2) * Math.Cos(num2);
-            k = Math.Acos(k);
+            k = Math.Acos(Math.Min(k, 1));
             k = k * 180 / Math.PI;
             k = k * 60 * 1.1515;
 

@@ -74,7 +74,7 @@ namespace Local
             App.LoginF = false;
             if (!string.IsNullOrEmpty(User0) && !string.IsNullOrEmpty(Password)) {
                 RestService.RestService Rest0 = new RestService.RestService(Constants.UrlRest);
-                List<string> ReturnA = await Rest0.Get("AppServiceLogin", "User0=" + User0 + "&Password=" + Password);
+                List<string> ReturnA = await Rest0.Get("AppServiceLogin", "User0=" + Uri.EscapeDataString(User0) + "&Password=" + Uri.EscapeDataString(Password));
                 bool Next= (ReturnA!=null && ReturnA.Count!=0 && ReturnA[0]== "True");
                 if(Next){
                     Next =await SettingsGet(ReturnA[1]);

@@ -500,8 +500,9 @@ namespace Local
             Like.Set(MessageId, LikeF);
 
             RestService.RestService RestService0 = new RestService.RestService(Constants.UrlRest);
-            // Only Comment is URL-encoded. The other values go into the query as they are.
-            await RestService0.Get("AppServiceLocalLikeSet", "ProfileId=" + ProfileId + "&ChatId=" + ChatId + "&UserId=" + App.UserId + "&UserName=" + App.UserName + "&UserPhoto=" + App.UserPhoto + "&MessageId=" + MessageId + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Column=" + Column + "&LikeF=" + (LikeF ? "1" : "0"));
+            // Comment and the user's name are URL-encoded; the ids and the photo's file name are safe in
+            // the query as they are.
+            await RestService0.Get("AppServiceLocalLikeSet", "ProfileId=" + ProfileId + "&ChatId=" + ChatId + "&UserId=" + App.UserId + "&UserName=" + Uri.EscapeDataString(App.UserName) + "&UserPhoto=" + App.UserPhoto + "&MessageId=" + MessageId + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Column=" + Column + "&LikeF=" + (LikeF ? "1" : "0"));
         }
 
 
@@ -659,19 +660,19 @@ namespace Local
                 List<string> ReturnA = await RestService0.Get("AppServiceLocalEnterBeg_A", "LocationContactF=" + LocationContactF
                         + "&ChatId=" + ChatId
                         + "&UserId=" + App.UserId
-                        + "&UserName=" + App.UserName
+                        + "&UserName=" + Uri.EscapeDataString(App.UserName)
                         + "&UserPhoto=" + (string)App.SettingsA[19, 3]
                         + "&MessageId=" + MessageId
                         + "&Comment=" + WebUtility.UrlEncode(Comment)
                         + "&Cookie=" + Helpers.Settings.Cookie
                         + "&FcmToken=" + CrossFirebasePushNotification.Current.Token
-                        + "&Latitude=" + Latitude.ToString()
-                        + "&Longitude=" + Longitude.ToString()
+                        + "&Latitude=" + Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                        + "&Longitude=" + Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)
                         + "&Range=" + Range.ToString()
                         + "&ImageFile=" + SendFile
                         +"&ContactUserId=" + ContactUserId
                         + "&PublicPrivateF=" 
-                        + "&Note=" + Note);
+                        + "&Note=" + Uri.EscapeDataString(Note));
 
                 // A reply counts as success only when it is non-empty and its first item is not
                 // "Error".
@@ -692,7 +693,7 @@ namespace Local
                 List<string> ReturnA = await RestService0.Get("AppServiceLocalEnterNext_A", "AppF=" + App.AppF
                 + "&ChatId=" + ChatId
                 + "&UserId=" + App.UserId
-                + "&UserName=" + App.UserName
+                + "&UserName=" + Uri.EscapeDataString(App.UserName)
                 + "&UserPhoto=" + (string)App.SettingsA[19, 3]
                 + "&MessageId=" + MessageId
                 + "&Comment=" + WebUtility.UrlEncode(Comment)
@@ -724,7 +725,7 @@ namespace Local
             List<string> ReturnA = await RestService0.Get("AppServiceLocalEnterBeg_A", "LocationContactF=c"
                 + "&ChatId=" + ChatId
                 + "&UserId=" + App.UserId
-                + "&UserName=" + App.UserName
+                + "&UserName=" + Uri.EscapeDataString(App.UserName)
                 + "&UserPhoto=" + (string)App.SettingsA[19, 3]
                 + "&MessageId=" + MessageId
                 + "&Comment=" + WebUtility.UrlEncode(Comment)
@@ -736,7 +737,7 @@ namespace Local
                 + "&ImageFile="
                 + "&ContactUserId=" + ContactUserId
                 + "&PublicPrivateF="
-                + "&Note=" + Note);
+                + "&Note=" + Uri.EscapeDataString(Note));
 
             return ReturnA;
         }
@@ -754,7 +755,7 @@ namespace Local
             {
                 SessionAppF = "";
                 SessionConversationId = "";
-                List<string> ReturnA = await RestService0.Get("AppServiceCustomerEnterBeg_A", "CustomerId=" + App.UserId + "&CustomerName=" + App.UserName + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Cookie=" + Helpers.Settings.Cookie + "&Key=" + CustomerEnterKey + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&ImageFile=" + SendFile);
+                List<string> ReturnA = await RestService0.Get("AppServiceCustomerEnterBeg_A", "CustomerId=" + App.UserId + "&CustomerName=" + Uri.EscapeDataString(App.UserName) + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Cookie=" + Helpers.Settings.Cookie + "&Key=" + CustomerEnterKey + "&FcmToken=" + CrossFirebasePushNotification.Current.Token + "&ImageFile=" + SendFile);
                 if (ReturnA != null && ReturnA.Count != 0 && ReturnA[0] != "Error")
                 {
                     SessionAppF = "q";
@@ -770,7 +771,7 @@ namespace Local
             }
             else
             {
-                List<string> ReturnA = await RestService0.Get("AppServiceCustomerEnterNext_A", "CustomerId=" + App.UserId + "&CustomerName=" + App.UserName + "&ConversationId=" + SessionConversationId + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Cookie=" + Helpers.Settings.Cookie + "&Key=" + CustomerEnterKey + "&FcmToken=" + CrossFirebasePushNotification.Current.Token);
+                List<string> ReturnA = await RestService0.Get("AppServiceCustomerEnterNext_A", "CustomerId=" + App.UserId + "&CustomerName=" + Uri.EscapeDataString(App.UserName) + "&ConversationId=" + SessionConversationId + "&Comment=" + WebUtility.UrlEncode(Comment) + "&Cookie=" + Helpers.Settings.Cookie + "&Key=" + CustomerEnterKey + "&FcmToken=" + CrossFirebasePushNotification.Current.Token);
                 if (ReturnA != null && ReturnA.Count != 0 && ReturnA[0] != "Error")
                     CustomerEnterCallback(SessionConversationId, ReturnA);
                 else

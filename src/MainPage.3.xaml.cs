@@ -268,7 +268,7 @@ namespace Local
         if (NewLeave == "l" && SaveCustomerStatusAction == "Active" && SessionChatId != null && SessionChatId != "")
         {
           RestService.RestService RestService0 = new RestService.RestService(Constants.UrlRest);
-          await RestService0.Get("AppServiceLocalCustomerEnd", "ChatId=" + SessionChatId + "&UserId=" + App.UserId + "&UserName=" + App.UserName);
+          await RestService0.Get("AppServiceLocalCustomerEnd", "ChatId=" + SessionChatId + "&UserId=" + App.UserId + "&UserName=" + Uri.EscapeDataString(App.UserName));
         }
       }
 

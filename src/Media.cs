@@ -85,6 +85,7 @@ namespace Local
                     ImageStreamMain1.Position = 0;
                     ImageByte0 = DependencyService.Get<Interfaces.IMedia>().ResizeImage(ref Width1, ref Height1, ImageMediaFile.Path,
                                                                                         ToByteArray(ImageStreamMain1), SizeLarge, 0, "1");
+                    ImageStreamMain1.Dispose();
 
                     MediaStreamLarge = new MemoryStream(ImageByte0);
                 }
@@ -116,6 +117,9 @@ namespace Local
             }
             catch (Exception e)
             {
+                // No stream of an earlier image is kept for this one.
+                MediaStreamLarge = null;
+                MediaStreamSmall = null;
             }
 
             if (SizeLarge != 0)
@@ -129,8 +133,8 @@ namespace Local
                 Width = Width2;
             }
 
-            Filename = Filename.Replace("Width", Width.ToString());
-            Filename = Filename.Replace("Height", Height.ToString());
+            Filename = Filename.Replace("Width", Width.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            Filename = Filename.Replace("Height", Height.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             return Filename;
         }
@@ -282,10 +286,10 @@ namespace Local
         {
             for (int i = 0; i < 10; i++)
             {
-                if (await UploadFile1(ImageStream0, Folder, Filename)) break;
+                if (await UploadFile1(ImageStream0, Folder, Filename)) return true;
             }
 
-            return true;
+            return false;
         }
 
         public async Task<bool> UploadFile1(Stream ImageStream0, string Folder, string Filename)
@@ -293,8 +297,8 @@ namespace Local
             try
             {
                 var credentials = new BasicAWSCredentials(Constants.AwsKey, Constants.AwsPass);
-                var client = new AmazonS3Client(credentials, Amazon.RegionEndpoint.USEast1);
-                var transferUtility = new TransferUtility(client);
+                using var client = new AmazonS3Client(credentials, Amazon.RegionEndpoint.USEast1);
+                using var transferUtility = new TransferUtility(client);
 
                 Stream Stream1 = new MemoryStream(Media.ToByteArray(ImageStream0));
                 Stream1.Position = 0;

@@ -350,7 +350,7 @@ namespace Local
             App.MainPage0.OnAppearing1();
 
             // ローカルトークならす
-            if (AppF == "l")
+            if (App.AppF == "l")
             {
                 await App.MainPage0.LocalCustomerWait(ChatId, "o");
             }

@@ -127,6 +127,7 @@ public class MessageViewCell : ViewCell
         double AspectRatio, HeightOrg = 0, WidthOrg = 0;
         base.OnBindingContextChanged();
         Message Message0 = (Message)BindingContext;
+        if (Message0 == null) return;
         CustomerRateF = false;
 
         if (Message0.UserPhoto != null && Message0.UserPhoto != "")

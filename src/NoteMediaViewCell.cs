@@ -66,6 +66,7 @@ namespace Local
 			base.OnBindingContextChanged();
 
 			Note Note0 = (Note)BindingContext;
+			if (Note0 == null) return;
 
 			if (Note0.ShowMediaF && Note0.ImageFile != null && Note0.ImageFile.Count > 0)
 			{

@@ -703,7 +703,7 @@ where a.Customer_Id='{0}' and ((a.Flag is null) or a.Flag!='d') and ((a.BlockF i
 
             if (ListF == "l")
             {
-                List<string> Radius0 = await RestService0.Get("AppServiceLocalRange", "Latitude=" + Position0.Latitude.ToString() + "&Longitude=" + Position0.Longitude.ToString() + "&RangeMin=" + App.SettingsA[10, 3]);
+                List<string> Radius0 = await RestService0.Get("AppServiceLocalRange", "Latitude=" + Position0.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&Longitude=" + Position0.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&RangeMin=" + App.SettingsA[10, 3]);
 
                 if (Radius0 == null || Radius0.Count == 0 || Radius0[0] == "Error" || Radius0[0] == "False") { NoteListClear(); PopWaitAll(ScrollF); return; }
 
@@ -752,7 +752,7 @@ where (a.Location_ContactF='l' or a.Location_ContactF='p') and a.Latitude>{1} an
                     {
                         if (Query1 != "") { Query1 += " or "; }
 
-                        Query1 += string.Format("(a.Latitude>{0} and a.Latitude<{1} and a.Longitude>{2} and a.Longitude<{3})", Place0.RangeLatitudeMin, Place0.RangeLatitudeMax, Place0.RangeLongitudeMin, Place0.RangeLongitudeMax);
+                        Query1 += string.Format(System.Globalization.CultureInfo.InvariantCulture, "(a.Latitude>{0} and a.Latitude<{1} and a.Longitude>{2} and a.Longitude<{3})", Place0.RangeLatitudeMin, Place0.RangeLatitudeMax, Place0.RangeLongitudeMin, Place0.RangeLongitudeMax);
                     }
                 }
 
@@ -832,7 +832,7 @@ left join Chat_User b on a.Conversation_Id=b.Chat_Id and b.User_Id='{0}'" + Wher
 
             string ListData = "AppF|string|Chat_Id|string|User_Id|string|User_Name|string|User_Photo|string|Update_Date|datetime|Comment|custom0|Note0|string|Image_File|string|Latitude|double|Longitude|double|Comment_Count|int32|Flag|string|Flag_Comment|string|Get_Date|datetime|CommentF|string";
 
-            List<string> Items0 = await RestService0.Post("AppServiceGet_A", "<Key>" + App.KeyMethod + "</Key><Query>" + WebUtility.UrlEncode(string.Format(Query, App.UserId, Latitude0, Latitude1, Longitude0, Longitude1, Beg, End)) + "</Query><Data>" + ListData + "</Data><F>e</F>");
+            List<string> Items0 = await RestService0.Post("AppServiceGet_A", "<Key>" + App.KeyMethod + "</Key><Query>" + WebUtility.UrlEncode(string.Format(System.Globalization.CultureInfo.InvariantCulture, Query, App.UserId, Latitude0, Latitude1, Longitude0, Longitude1, Beg, End)) + "</Query><Data>" + ListData + "</Data><F>e</F>");
 
             NoteListClear1();
 

@@ -56,6 +56,7 @@ namespace Local
 			base.OnBindingContextChanged();
 
 			Note Note0 = (Note)BindingContext;
+			if (Note0 == null) return;
 
 			NewImage.Source = Note0.NewImage;
 
@@ -201,7 +202,7 @@ namespace Local
 
 			// Only this account's tap sends the canned reply; the badge is cleared before the
 			// await so a second tap finds it empty.
-			if (App.UserName == "demo_admin")
+			if (App.UserName == "demo_admin" && !string.IsNullOrEmpty(Note0.NewImage))
 			{
 				Note0.NewImage = "";
 				Image0.Source = "";

@@ -264,8 +264,10 @@ namespace Local
 				}
 				else MessageLabel.Text = "Please enable all permissions.";
 				// The icons and flags are re-read from the platform after a failed check, so an
-				// item tapped green but not actually granted goes back to gray.
+				// item tapped green but not actually granted goes back to gray. Next is on again,
+				// so the user can check once more after granting in the phone's settings.
 				PermissionSet();
+				AppLib.ButtonEnable(NextButton);
 			}
 		}
 

@@ -1048,7 +1048,7 @@ namespace Local
             {
                 RestService.RestService RestService0 = new RestService.RestService(Constants.UrlRest);
 
-                List<string> Radius0 = await RestService0.Get("AppServiceLocalRange", "Latitude=" + Position0.Latitude.ToString() + "&Longitude=" + Position0.Longitude.ToString() + "&RangeMin=" + App.SettingsA[10, 3]);
+                List<string> Radius0 = await RestService0.Get("AppServiceLocalRange", "Latitude=" + Position0.Latitude.ToString(CultureInfo.InvariantCulture) + "&Longitude=" + Position0.Longitude.ToString(CultureInfo.InvariantCulture) + "&RangeMin=" + App.SettingsA[10, 3]);
 
                 if (Radius0 == null || Radius0.Count < 2 || Radius0[0] == "Error" || Radius0[0] == "False") { return List0; }
 

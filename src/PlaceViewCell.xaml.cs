@@ -15,6 +15,7 @@ namespace Local
 			base.OnBindingContextChanged();
 
 			Place Place0 = (Place)BindingContext;
+			if (Place0 == null) return;
 
 			// Refreshes the select icon on every rebind, since recycled cells would otherwise keep
 			// the previous place's state.

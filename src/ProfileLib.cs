@@ -105,7 +105,7 @@ order by Create_Date desc
 			PageLib0.ItemAppearingF = "t";
 			List1.Add(new Event
 			{
-				AppF = AppF, ChatId = ChatId, UserId = UserId, UserName = UserName,UserInitial=UserInitial, UserPhoto = UserPhoto, Text = Text,
+				AppF = AppF, ChatId = ChatId, UserId = UserId, UserName = UserName,UserInitial=UserInitial, UserPhoto = UserPhoto, MessageId = MessageId, Text = Text,
 				UserImage = A[0], UserTextcolor = A[1], CreateDate = CreateDate, CreateDateS = CreateDateS, ViewcellF = "n",EventF=EventF
 			});
 		}

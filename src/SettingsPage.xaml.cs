@@ -70,6 +70,8 @@ namespace Local
         private void ListViewMargin() {
             if (App.SettingsA[18, 3]?.ToString() != "") {
                 PickLabel.IsVisible = false;
+            } else {
+                PickLabel.IsVisible = true;
             }
             ProfileStackLayout.Margin = new Thickness(0, -((int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab), 0, 0);
 
@@ -312,11 +314,11 @@ namespace Local
                 List<String> L1 = await RestService0.Get("AppServiceSettingsSet",
                     "Key=" + App.KeyMethod +
                     "&UserId=" + UserId +
-                    "&User0=" + User0.Text +
-                    "&Password=" + Password.Text +
-                    "&Email=" + Email.Text +
+                    "&User0=" + Uri.EscapeDataString(User0.Text) +
+                    "&Password=" + Uri.EscapeDataString(Password.Text) +
+                    "&Email=" + Uri.EscapeDataString(Email.Text) +
                     "&Table=Users&Query=User_Id='" + UserId + "'" +
-                    "&Data=" + Lib.Lib.StrListColTypVal(App.SettingsA)
+                    "&Data=" + Uri.EscapeDataString(Lib.Lib.StrListColTypVal(App.SettingsA))
                 );
                 if (L1 != null && L1.Count != 0) {
                     if (L1[0] == "True") {

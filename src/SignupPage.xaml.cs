@@ -57,11 +57,11 @@ namespace Local
             List<string> ReturnA = await Rest0.Get("AppServiceSettingsSet",
                 "Key=" + App.KeyMethod +
                 "&UserId=" + UserId +
-                "&User0=" + User0 +
-                "&Password=" + Password +
-                "&Email=" + Email +
+                "&User0=" + Uri.EscapeDataString(User0) +
+                "&Password=" + Uri.EscapeDataString(Password) +
+                "&Email=" + Uri.EscapeDataString(Email) +
                 "&Table=Users&Query=User_Id='" + UserId + "'" +
-                "&Data=User0|string|" + User0 + "|Password|string|" + Password + "|Email|string|" + Email
+                "&Data=" + Uri.EscapeDataString("User0|string|" + User0 + "|Password|string|" + Password + "|Email|string|" + Email)
             );
             if (ReturnA == null || ReturnA.Count == 0 || ReturnA[0] != "True")
             {

@@ -60,7 +60,9 @@ namespace Lib
         {
             double Result = 0;
 
-            double.TryParse(String0, out Result);
+            // Numbers come from the server and from file names, both written without the phone's
+            // culture.
+            double.TryParse(String0, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Result);
 
             return Result;
         }
@@ -148,8 +150,8 @@ namespace Lib
 
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                return true;
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    return true;
             }
             catch
             {

@@ -7,7 +7,7 @@ namespace Lib
         
         public static string CreateKey(int Len)
         {
-            var rngsp = new RNGCryptoServiceProvider();
+            using var rngsp = new RNGCryptoServiceProvider();
             var random = new byte[Len];
             rngsp.GetBytes(random);
 
@@ -31,7 +31,7 @@ namespace Lib
 
             characterSet = "ABCDEFGHIJKLMNOPQRSTUVWXYZ1234567890".ToCharArray();
             byte[] buffer = new byte[1];
-            RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
+            using RNGCryptoServiceProvider provider = new RNGCryptoServiceProvider();
             // This first one-byte draw is discarded; buffer is replaced below.
             provider.GetNonZeroBytes(buffer);
             buffer = new byte[Len];

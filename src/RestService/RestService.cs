@@ -107,10 +107,12 @@ namespace RestService
             int i = 0;
 
             Items = new List<string>();
-            // Url is a field, so each call appends another KeyService query to it; the SOAPAction
-            // header and Accept entry below also accumulate across calls on the same instance.
-            Url = Url + "?KeyService=" + Local.Constants.KeyService;
+            // The KeyService query and the headers are set afresh on each call, so a second call on
+            // the same instance sends them once.
+            string Url1 = Url + "?KeyService=" + Local.Constants.KeyService;
+            Client.DefaultRequestHeaders.Accept.Clear();
             Client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/xml"));
+            Client.DefaultRequestHeaders.Remove("SOAPAction");
             Client.DefaultRequestHeaders.Add("SOAPAction", "http://tempuri.org/" + Method);
 
             // Parameters are inserted into the envelope as-is, so callers must pass
@@ -121,7 +123,7 @@ namespace RestService
             {
                 try
                 {
-                    HttpResponseMessage response = await Client.PostAsync(Url, new StringContent(Soapstr, Encoding.UTF8, "text/xml"));
+                    HttpResponseMessage response = await Client.PostAsync(Url1, new StringContent(Soapstr, Encoding.UTF8, "text/xml"));
                     string Result = await response.Content.ReadAsStringAsync();
 
                     Items = Lib.StrListXml(WebUtility.HtmlDecode(Result));

@@ -129,7 +129,7 @@ public static class Program
     // A value inside a row: also no column or row separator.
     public static string Cell(object V) => Clean(Convert.ToString(V, CultureInfo.InvariantCulture)).Replace("[c]", "[ c]").Replace("[r]", "[ r]");
 
-    // Numbers the app sends use the device's culture ("47,5" possible).
+    // A number written with a decimal comma ("47,5") is read as one with a point.
     public static double Double(string V) =>
         double.TryParse((V ?? "").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out double D) ? D : 0;
 }

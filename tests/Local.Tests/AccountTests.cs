@@ -14,11 +14,11 @@ namespace Local.Tests
             Do("type", "(Username)", "ann");
             Assert.Contains("Please fill in username, password and email", Do("tap", "Sign Up"));
 
-            Do("type", "(Password)", "pw");
+            Do("type", "(Password)", "p&w+1");
             Do("type", "(Email)", "ann@example.com");
             Do("tap", "Sign Up");
             Assert.Same(App.MainPage0, Phone.Run(() => App.MainCarousel0.CurrentPage));
-            Assert.Equal(new[] { "True", "pw[c]ann@example.com[c][r]" }, Call("AppServiceGet_A", "Key", App.KeyMethod,
+            Assert.Equal(new[] { "True", "p&w+1[c]ann@example.com[c][r]" }, Call("AppServiceGet_A", "Key", App.KeyMethod,
                 "Query", "select Password,Email from Users where User0='ann'", "Data", "Password|string|Email|string", "F", ""));
 
             Start();
@@ -31,7 +31,7 @@ namespace Local.Tests
         public void LoginLoadsTheSettingsAndRefusesAWrongPasswordOrEmptyFields()
         {
             Start();
-            SignUp("ann");
+            SignUp("ann", "p&w+1");
             Start();
 
             Assert.Contains("Login failed", Do("tap", "[button] Login"));
@@ -41,7 +41,7 @@ namespace Local.Tests
             Assert.False(Phone.Run(() => App.LoginF));
 
             Do("tap", "[entry] ann");
-            Do("type", "(Password)", "pw");
+            Do("type", "(Password)", "p&w+1");
             Do("tap", "[button] Login");
             Assert.Same(App.MainPage0, Phone.Run(() => App.MainCarousel0.CurrentPage));
             Assert.Equal("ann@example.com", Phone.Run(() => (string)App.SettingsA[5, 3]));

@@ -55,6 +55,24 @@ namespace Local.Tests
         }
 
         [Fact]
+        public void AnUnreadablePhotoSendsNoEarlierOne()
+        {
+            Known("ann");
+            Phone.Do("photo " + Photo(600, 400));
+            Do("tap", "photo2_black");
+            Do("tap", "send_black");
+            string Broken = Path.Combine(Folder(), "broken.png");
+            File.WriteAllText(Broken, "not a picture");
+            Phone.Do("photo " + Broken);
+            Do("tap", "photo2_black");
+            Do("tap", "send_black");
+
+            string Name = Chat.Rows(Url, "select Image_File from Chat_Message order by Id desc limit 1")[0];
+            Assert.Matches(@"^\w{16}_0_0_Large\.png$", Name);
+            Assert.False(new HttpClient().GetAsync(Url + "/app-bucket1/file/" + Name.Replace("_Large", "_Small")).Result.IsSuccessStatusCode);
+        }
+
+        [Fact]
         public void PhotoOfAChatEndedBeforeItsReplyIsReleased()
         {
             Known("ann");

@@ -206,6 +206,28 @@ namespace Local.Tests
         }
 
         [Fact]
+        public void NearbyNotesOnAPhoneWritingDecimalCommas()
+        {
+            var Culture0 = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                StartAs("ann");
+                string Bob = Web.User(Url, "bob", 40.7130, -74.0055);
+                Web.Chat(Url, Bob, "bob", "bob nearby", 40.7130, -74.0055);
+
+                Act("tap", "message_black");
+                string S = On("tap", "[tap] Nearby");
+                Assert.Contains("[label] bob nearby", S);
+                Assert.Contains("[label] 156 feet away", S);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = Culture0;
+            }
+        }
+
+        [Fact]
         public void QaNotesFilterAnsweredAndSearchTheArchive()
         {
             StartAs("ann");

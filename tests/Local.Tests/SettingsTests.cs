@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using LocalDevice;
 using SkiaSharp;
@@ -8,6 +9,10 @@ namespace Local.Tests
 {
     public class SettingsTests : Jobs
     {
+        /// <summary>The button of Element0 (or inside it) showing Text.</summary>
+        static Xamarin.Forms.Button Button(Xamarin.Forms.Element Element0, string Text) => Element0 is Xamarin.Forms.Button B && B.Text == Text ? B
+            : ((Xamarin.Forms.IElementController)Element0).LogicalChildren.Select(x => Button(x, Text)).FirstOrDefault(x => x != null);
+
         /// <summary>Types into the entry under a settings label.</summary>
         static string TypeUnder(string Label, string Text) => Act("type " + Below("[label] " + Label) + " " + Text);
 
@@ -20,7 +25,7 @@ namespace Local.Tests
             Act("tap", "profile_black");
             string S = On("tap", "[tap] Settings");
             Assert.Contains("[entry] ann@example.com", S);
-            TypeUnder("First name", "Ann");
+            TypeUnder("First name", "Ann & Al");
             TypeUnder("Company", "Acme");
             Act("pick", "[picker] Nearby range", "2");
             S = On("tap", "[tap] back_black_96.png");
@@ -41,7 +46,7 @@ namespace Local.Tests
             Act("tap", "profile_black");
             S = On("tap", "[tap] Settings");
             Assert.Contains("[entry] annie", S);
-            Assert.Contains("[entry] Ann", S);
+            Assert.Contains("[entry] Ann & Al", S);
             Assert.Contains("[entry] Acme", S);
             Assert.Contains("[picker] Nearby range: 500 feet", S);
         }
@@ -74,16 +79,43 @@ namespace Local.Tests
             Assert.Equal("Uri: " + Constants.UrlAwsSettings + "/" + Cover, Phone.Run(() => App.ProfilePage0.ProfileImage0.Source?.ToString()));
             Assert.Equal("Uri: " + Constants.UrlAwsSettings + "/" + User1, Phone.Run(() => App.ProfilePage0.ProfileImage1.Source?.ToString()));
 
-            On("tap", "[tap] Settings");
+            string S = On("tap", "[tap] Settings");
             Tap("| clear_black_96.png");
             Assert.Equal("", Web.Select(Url, "select Settings_Image_0 from Users where User0='ann'", "Settings_Image_0")[0]);
+
+            // The storage out of reach: the upload is not taken for done.
+            try
+            {
+                Phone.Run(() => Constants.UrlAws = "http://127.0.0.1:1/app-bucket1");
+                Act("photo " + Photo);
+                Assert.Contains("[alert] Could not upload image.", Tap("add_black_96.png"));
+                Act("answer OK");
+            }
+            finally
+            {
+                Phone.Run(() => Constants.UrlAws = Url + "/app-bucket1");
+            }
+            Assert.Equal("", Web.Select(Url, "select Settings_Image_0 from Users where User0='ann'", "Settings_Image_0")[0]);
+
+            // OK tapped twice before the quantity page has closed: it closes once.
+            Act("tap", "Buy Hearts");
+            Act("pick", "Select the quantity", "2");
+            Phone.Run(() =>
+            {
+                Xamarin.Forms.Button Ok = Button(Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.Last(), "OK");
+                Ok.SendClicked();
+                Ok.SendClicked();
+            });
+            S = Act("show");
+            Assert.DoesNotContain("[error]", S);
+            Assert.Contains("== SettingsPage", S);
 
             // The store answers unpaid: nothing bought, and under 200 hearts no redeeming.
             Assert.Contains("at least 200 hearts", Act("tap", "Tap to Redeem"));
             Act("answer OK");
             Act("tap", "Buy Hearts");
             Act("pick", "Select the quantity", "2");
-            string S = Act("tap", "OK");
+            S = Act("tap", "OK");
             Assert.Contains("[label] Bought\n", S);
             Assert.DoesNotContain("[label] 300", S);
             try

@@ -68,6 +68,10 @@ namespace Local.Tests
             Assert.Contains("[settings]", Phone.Do("answer OK"));
             Assert.Contains("== PermissionPage", Phone.Screen());
             Assert.False(Phone.Run(() => App.PermissionF));
+
+            // Granted in the phone's settings, as asked: Next checks again.
+            Phone.Do("grant location");
+            Assert.Contains("== MainPage", Do("tap", "Next"));
         }
 
         // Location
