@@ -80,20 +80,20 @@ namespace Local
 
             RestService.RestService restService = new RestService.RestService(Constants.UrlRest);
 
-            List<string> z = await restService.Get("AppServiceGet_A", 
+            List<string> ReturnA = await restService.Get("AppServiceGet_A", 
                 "Key=" + App.KeyMethod + 
                 "&Query=select Cnt_Total,Cnt_Rate from Status&Data=Cnt_Total|int32|Cnt_Rate|double&F=");
 
-            if (z != null && z.Count > 0 && z[0] == "True")
+            if (ReturnA != null && ReturnA.Count > 0 && ReturnA[0] == "True")
             {
                 // Convert
 
-                string[] x = z[1].Split(new[] { "[c]" }, StringSplitOptions.None);
+                string[] Cols = ReturnA[1].Split(new[] { "[c]" }, StringSplitOptions.None);
 
                 // Set
 
-                CntTotal = Lib.Lib.ConvertIntString(x[0]);
-                CntRate = Lib.Lib.ConvertDoubleString(x[1]);
+                CntTotal = Lib.Lib.ConvertIntString(Cols[0]);
+                CntRate = Lib.Lib.ConvertDoubleString(Cols[1]);
                 CntSec = 0;
 
                 // Show

@@ -168,12 +168,11 @@ namespace Local {
           if (o.UserId == UserId) return;//If records exist, return
         }
       }
-      string[] i =  new string[2];
-      i = ListAddImage(User);
+      string[] ImageColor = ListAddImage(User);
       string UserInitial = User.Substring(0,1).ToUpper();
       DateTime d = DateTime.Now;
       if (List.Count==0) List.Add(new Block{ViewcellF="m",User="",Margin=App.HeightTitleNavbar+App.HeightTitleTab});
-      List.Add(new Block{UserId=UserId,User=User,UserInitial=UserInitial,Image=i[0],ImageTextcolor=i[1],UpdateDate=d,UpdateDateS="Blocked "+StrDateTime.Get(d)});
+      List.Add(new Block{UserId=UserId,User=User,UserInitial=UserInitial,Image=ImageColor[0],ImageTextcolor=ImageColor[1],UpdateDate=d,UpdateDateS="Blocked "+StrDateTime.Get(d)});
       Lib.Lib.ObservableCollectionSort<Block>(List, (a,b) => a.User.CompareTo(b.User));
       
       ListWrite();

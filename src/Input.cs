@@ -182,7 +182,7 @@ namespace Local
                 Tcs0.SetResult(Result);
             };
 
-            Button BtnAccountPostCancel = new Button
+            Button BtnCancel = new Button
             {
                 Text = "Cancel",
                 HeightRequest = 50,
@@ -192,7 +192,7 @@ namespace Local
                 FontSize = 15,
             };
 
-            BtnAccountPostCancel.Clicked += async (s, e) =>
+            BtnCancel.Clicked += async (s, e) =>
             {
                 if (CloseF) return;
                 CloseF = true;
@@ -206,14 +206,14 @@ namespace Local
                 Tcs0.SetResult(Result);
             };
 
-            StackLayout HorizontalLayout9 = new StackLayout
+            StackLayout ButtonStackLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Orientation = StackOrientation.Vertical,
                 Children =
                 {
                     BtnSave,
-                    BtnAccountPostCancel
+                    BtnCancel
                 }
             };
 
@@ -278,7 +278,7 @@ namespace Local
                 });
             }
 
-            StackLayout0.Children.Add(HorizontalLayout9);
+            StackLayout0.Children.Add(ButtonStackLayout);
             StackLayout0.Children.Add(MessageLabel);
 
             ContentPage InputPopup = new ContentPage

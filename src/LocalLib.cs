@@ -233,7 +233,7 @@ namespace Local
 			int ContactMax = 100;
 			int I = 0;
 
-			string[] Scr0;
+			string[] Cols;
 			string[] Return = new string[2];
 
 			Return[0] = "";
@@ -244,10 +244,10 @@ namespace Local
 			{
 				if (S0.Length > 0)
 				{
-					Scr0 = S0.Split(new String[] { "[c]" }, StringSplitOptions.None);
-					if (Scr0[0] != App.UserId)
+					Cols = S0.Split(new String[] { "[c]" }, StringSplitOptions.None);
+					if (Cols[0] != App.UserId)
 					{
-						List<string> Values = await App.PlacePage0.LiveContactNewTappedNew(Scr0[2], Scr0[3], Scr0[1] + " hasn't signed up yet. Send an invitation?", Scr0[0], Scr0[1]);
+						List<string> Values = await App.PlacePage0.LiveContactNewTappedNew(Cols[2], Cols[3], Cols[1] + " hasn't signed up yet. Send an invitation?", Cols[0], Cols[1]);
 						if (Values != null && Values.Count != 0)
 						{
 							if (Values[0] == "True")
@@ -633,12 +633,12 @@ namespace Local
         /// <returns>Distance in the given unit of length</returns>
         public static double DistanceTo(this Coordinates baseCoordinates, Coordinates targetCoordinates, UnitOfLength unitOfLength)
         {
-            var d1 = baseCoordinates.Latitude * (Math.PI / 180.0);
-            var num1 = baseCoordinates.Longitude * (Math.PI / 180.0);
-            var d2 = targetCoordinates.Latitude * (Math.PI / 180.0);
-            var num2 = targetCoordinates.Longitude * (Math.PI / 180.0) - num1;
+            var baseLatitude = baseCoordinates.Latitude * (Math.PI / 180.0);
+            var baseLongitude = baseCoordinates.Longitude * (Math.PI / 180.0);
+            var targetLatitude = targetCoordinates.Latitude * (Math.PI / 180.0);
+            var longitudeDelta = targetCoordinates.Longitude * (Math.PI / 180.0) - baseLongitude;
 
-            double k = Math.Sin(d1) * Math.Sin(d2) + Math.Cos(d1) * Math.Cos(d2) * Math.Cos(num2);
+            double k = Math.Sin(baseLatitude) * Math.Sin(targetLatitude) + Math.Cos(baseLatitude) * Math.Cos(targetLatitude) * Math.Cos(longitudeDelta);
             k = Math.Acos(Math.Min(k, 1));
             k = k * 180 / Math.PI;
             k = k * 60 * 1.1515;

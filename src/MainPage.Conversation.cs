@@ -20,7 +20,6 @@ using Plugin.InAppBilling;
 
 using Lib;
 
-using Result = System.Collections.Generic.List<string>;
 
 namespace Local
 {
@@ -55,17 +54,17 @@ namespace Local
 
       if (MethodF)
       {
-        Result Result0;
+        List<string> Result0;
         Result0 = await RestService0.Get("AppServiceCustomerWait_A", "ConversationId=" + SessionConversationId);
 
-        Result Result1;
+        List<string> Result1;
         Result1 = await RestService0.Get("AppServiceLocalCustomerWaitQa", "ChatId=" + SessionConversationId + "&UserId=" + App.UserId + "&FcmToken=" + CrossFirebasePushNotification.Current.Token);
 
         CustomerWaitCallback(SessionConversationId, Result0, Result1, ReceivedOpened, Function);
       }
     }
 
-    public async Task<string> LocalCustomerWaitCallback(string ChatId, Result ReturnA, string ReceivedOpened)
+    public async Task<string> LocalCustomerWaitCallback(string ChatId, List<string> ReturnA, string ReceivedOpened)
     {
       if (ReturnA == null || ReturnA.Count == 0 || ReturnA[0] == "Error")
         return null;
@@ -123,7 +122,7 @@ namespace Local
       }
     }
 
-    public async void CustomerWaitCallback(string ChatId, Result ReturnA, Result ReturnA1, string ReceivedOpened, string Function)
+    public async void CustomerWaitCallback(string ChatId, List<string> ReturnA, List<string> ReturnA1, string ReceivedOpened, string Function)
     {
       if (ReturnA == null || ReturnA.Count == 0 || ReturnA[0] == "Error")
         return;
@@ -197,13 +196,13 @@ namespace Local
 
       MiscConversationTextNote(App.AppF1, "", "Please hold on while I contact an expert.", "", "");
 
-      Result Result0 = new Result();
+      List<string> Result0 = new List<string>();
       Result0 = await RestService0.Get("AppServiceCustomerRate", "ConversationId=" + SessionConversationId + "&DnleRating=-1&CustomerId=" + App.UserId + "&SourceType=a" + "&Cookie=" + Helpers.Settings.Cookie);
 
       CustomerRateCallback(SessionConversationId, Result0);
     }
 
-    public void CustomerRateCallback(string ChatId, Result ReturnA)
+    public void CustomerRateCallback(string ChatId, List<string> ReturnA)
     {
       if (CustomerStatusAction == "Inactive")
         return;
@@ -539,7 +538,7 @@ namespace Local
     public void ChatListAdd(string AppF1, string InOut, string ChatId, string UserId, string UserName, string UserPhoto, string MessageId, string Text, DateTime UpdateDate, string Location, string LocationF, double Latitude, double Longitude, string Note, string Link, string LinkText, bool NoteF, string ImageFile, byte[] ImageByte, bool HeartF, int HeartCount, int ViewCount, string Flag)
     {
       string UserInitial = "";
-      string Locatio;
+      string Location0;
 
       DateTime OldDate = DateTime.Now - new TimeSpan(0, 0, 0, 15);
 
@@ -561,12 +560,12 @@ namespace Local
       UserInitial = UserName.Substring(0, 1).ToUpper();
 
       if (Location != null && Location != "")
-        Locatio = Location;
+        Location0 = Location;
       else
-        Locatio = "";
+        Location0 = "";
 
       if (UpdateDate != DateTime.MinValue && UpdateDate < OldDate)
-        Locatio = Locatio + ((Locatio != "") ? ", " : "") + StrDateTime.Get(UpdateDate);
+        Location0 = Location0 + ((Location0 != "") ? ", " : "") + StrDateTime.Get(UpdateDate);
 
       if (ImageFile != null && ImageFile != "" && ImageByte == null && UpdateDate > OldDate)
       {
@@ -584,7 +583,7 @@ namespace Local
       if (ChatList1.Count == 0)
         ChatList1.Add(new Message { ViewcellF = "m", Margin = App.HeightTitleLanberix + App.HeightTitleTitle });
 
-      ChatList1.Add(new Message { AppF1 = AppF1, InOut = InOut, ChatId = ChatId, UserId = UserId, UserName = UserName, UserInitial = UserInitial, UserPhoto = UserPhoto, MessageId = MessageId, Text = Text, UpdateDate = UpdateDate, Location = Locatio, LocationF = LocationF, Latitude = Latitude, Longitude = Longitude, Note = Note, Link = (Link == null) ? "" : Link, LinkText = (LinkText == null) ? "" : LinkText, NoteF = NoteF, UserImage = UserImageA[0], UserTextcolor = UserImageA[1], ImageFile = ImageFile, ImageByte = ImageByte, HeartF = HeartF, HeartCount = HeartCount, ViewCount = ViewCount, Flag = Flag, Index = ChatList1.Count });
+      ChatList1.Add(new Message { AppF1 = AppF1, InOut = InOut, ChatId = ChatId, UserId = UserId, UserName = UserName, UserInitial = UserInitial, UserPhoto = UserPhoto, MessageId = MessageId, Text = Text, UpdateDate = UpdateDate, Location = Location0, LocationF = LocationF, Latitude = Latitude, Longitude = Longitude, Note = Note, Link = (Link == null) ? "" : Link, LinkText = (LinkText == null) ? "" : LinkText, NoteF = NoteF, UserImage = UserImageA[0], UserTextcolor = UserImageA[1], ImageFile = ImageFile, ImageByte = ImageByte, HeartF = HeartF, HeartCount = HeartCount, ViewCount = ViewCount, Flag = Flag, Index = ChatList1.Count });
     }
 
     public string[] ChatListGetAddImage(string User)
@@ -678,7 +677,7 @@ namespace Local
 
       try
       {
-        Result Result0;
+        List<string> Result0;
         Result0 = await RestService0.Get("AppServiceGet_A", "Key=" + App.KeyMethod + "&Query=select distinct User_Id,User0,Phone,Email from Users where User_Id in (" + ContactUserId + ")" + "&Data=User_Id|string|User0|string|Phone|string|Email|string" + "&F=");
 
         if (Result0 != null && Result0.Count != 0 && Result0[0] == "True")

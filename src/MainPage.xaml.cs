@@ -365,7 +365,7 @@ namespace Local
 
             // The previous mode is captured before it is overwritten, because CustomerStart needs
             // both the old and the new mode.
-            string AppSet = App.AppF;
+            string AppOld = App.AppF;
         
             SessionAppF = "";
             SessionConversationId = "";
@@ -402,7 +402,7 @@ namespace Local
             
             // The session ids were already cleared above. A new session is started only for
             // user-initiated switches.
-            if (StartF == "s") { SessionAppF=""; SessionChatId=""; CustomerStart(AppSet, App.AppF, true, "n"); }
+            if (StartF == "s") { SessionAppF=""; SessionChatId=""; CustomerStart(AppOld, App.AppF, true, "n"); }
             
             // The turn is reset to "c", and EntryCompleted restores the placeholder for the new
             // mode.

@@ -341,47 +341,47 @@ namespace Local
 
         void TabSet(string F)
         {
-            var TabColor = Color.FromHex("#c0c0c0");
-            var TabTextcolor = Color.FromHex("#000000");
-            var TabColor1 = Color.FromHex("#e8e8e8");
-            var TabTextcolor1 = Color.FromHex("#000000");
+            var TabFalse = Color.FromHex("#c0c0c0");
+            var TabTrue = Color.FromHex("#000000");
+            var TabFalseB = Color.FromHex("#e8e8e8");
+            var TabTrueB = Color.FromHex("#000000");
 
             try
             {
 
-                TabLabel0.TextColor = TabColor;
-                TabLabel1.TextColor = TabColor;
-                TabLabel2.TextColor = TabColor;
-                TabLabel3.TextColor = TabColor;
-                TabLabel4.TextColor = TabColor;
+                TabLabel0.TextColor = TabFalse;
+                TabLabel1.TextColor = TabFalse;
+                TabLabel2.TextColor = TabFalse;
+                TabLabel3.TextColor = TabFalse;
+                TabLabel4.TextColor = TabFalse;
 
-                TabBoxView0.BackgroundColor = TabColor1;
-                TabBoxView1.BackgroundColor = TabColor1;
-                TabBoxView2.BackgroundColor = TabColor1;
-                TabBoxView3.BackgroundColor = TabColor1;
-                TabBoxView4.BackgroundColor = TabColor1;
+                TabBoxView0.BackgroundColor = TabFalseB;
+                TabBoxView1.BackgroundColor = TabFalseB;
+                TabBoxView2.BackgroundColor = TabFalseB;
+                TabBoxView3.BackgroundColor = TabFalseB;
+                TabBoxView4.BackgroundColor = TabFalseB;
 
                 switch (F)
                 {
                     case "n":
-                        TabLabel0.TextColor = TabTextcolor;
-                        TabBoxView0.BackgroundColor = TabTextcolor1;
+                        TabLabel0.TextColor = TabTrue;
+                        TabBoxView0.BackgroundColor = TabTrueB;
                         break;
                     case "l":
-                        TabLabel1.TextColor = TabTextcolor;
-                        TabBoxView1.BackgroundColor = TabTextcolor1;
+                        TabLabel1.TextColor = TabTrue;
+                        TabBoxView1.BackgroundColor = TabTrueB;
                         break;
                     case "p":
-                        TabLabel2.TextColor = TabTextcolor;
-                        TabBoxView2.BackgroundColor = TabTextcolor1;
+                        TabLabel2.TextColor = TabTrue;
+                        TabBoxView2.BackgroundColor = TabTrueB;
                         break;
                     case "q":
-                        TabLabel3.TextColor = TabTextcolor;
-                        TabBoxView3.BackgroundColor = TabTextcolor1;
+                        TabLabel3.TextColor = TabTrue;
+                        TabBoxView3.BackgroundColor = TabTrueB;
                         break;
                     case "h":
-                        TabLabel4.TextColor = TabTextcolor;
-                        TabBoxView4.BackgroundColor = TabTextcolor1;
+                        TabLabel4.TextColor = TabTrue;
+                        TabBoxView4.BackgroundColor = TabTrueB;
                         break;
                 }
             }
@@ -861,7 +861,7 @@ left join Chat_User b on a.Conversation_Id=b.Chat_Id and b.User_Id='{0}'" + Wher
 
         public async void NoteListGet1(string Data, Position Position0)
         {
-            string Image;
+            string PlaceName;
 
             String[] Rows = Data.Split(new string[] { "[r]" }, StringSplitOptions.None);
 
@@ -884,9 +884,9 @@ left join Chat_User b on a.Conversation_Id=b.Chat_Id and b.User_Id='{0}'" + Wher
                     double Latitude = Lib.Lib.ConvertDoubleString(Cols[9]);
                     double Longitude = Lib.Lib.ConvertDoubleString(Cols[10]);
 
-                    Image = await App.PlacePage0.PlaceGet(Latitude, Longitude);
+                    PlaceName = await App.PlacePage0.PlaceGet(Latitude, Longitude);
 
-                    if (Image != "") { Location0 = Image + ", "; }
+                    if (PlaceName != "") { Location0 = PlaceName + ", "; }
 
                     Location0 += Location.DistanceString(Location.DistanceGet(Position0.Latitude, Position0.Longitude, Latitude, Longitude), "a");
                 }

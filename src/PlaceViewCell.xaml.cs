@@ -74,9 +74,9 @@ namespace Local
 			App.PlacePage0.Select();
 		}
 
-		public void SelectClicked1(Place Contact0)
+		public void SelectClicked1(Place Place0)
 		{
-			if (Contact0.SelectF)
+			if (Place0.SelectF)
 			{
 				SelectImage.Source = "ball_green_36.png";
 			}

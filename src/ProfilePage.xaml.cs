@@ -125,13 +125,13 @@ namespace Local
 			{
 				ProfileImageStackLayout.IsVisible = true;
 				MarginStackLayout.IsVisible = false;
-				string ImageSource = Constants.UrlAwsSettings + "/" + (string)ProfileA[9, 3];
+				string ImageUrl = Constants.UrlAwsSettings + "/" + (string)ProfileA[9, 3];
 				// The image source is compared through its string form, which carries a "Uri: "
 				// prefix, so an unchanged address is not reassigned and the cover image is not
 				// reloaded on every visit.
-				if (ProfileImage0.Source == null || ProfileImage0.Source.ToString() != "Uri: " + ImageSource) { ProfileImage0.Source = ImageSource; }
-				ImageSource = Constants.UrlAwsSettings + "/" + (string)ProfileA[10, 3];
-				if (ProfileImage1.Source == null || ProfileImage1.Source.ToString() != "Uri: " + ImageSource) { ProfileImage1.Source = ImageSource; }
+				if (ProfileImage0.Source == null || ProfileImage0.Source.ToString() != "Uri: " + ImageUrl) { ProfileImage0.Source = ImageUrl; }
+				ImageUrl = Constants.UrlAwsSettings + "/" + (string)ProfileA[10, 3];
+				if (ProfileImage1.Source == null || ProfileImage1.Source.ToString() != "Uri: " + ImageUrl) { ProfileImage1.Source = ImageUrl; }
 				ListViewMargin(true);
 			}
 			else

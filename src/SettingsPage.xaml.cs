@@ -311,7 +311,7 @@ namespace Local
             App.ProfilePage0.ProfileLib0.ListF = null;
             try {
                 RestService.RestService RestService0 = new RestService.RestService(Constants.UrlRest);
-                List<String> L1 = await RestService0.Get("AppServiceSettingsSet",
+                List<String> Values = await RestService0.Get("AppServiceSettingsSet",
                     "Key=" + App.KeyMethod +
                     "&UserId=" + UserId +
                     "&User0=" + Uri.EscapeDataString(User0.Text) +
@@ -320,11 +320,11 @@ namespace Local
                     "&Table=Users&Query=User_Id='" + UserId + "'" +
                     "&Data=" + Uri.EscapeDataString(Lib.Lib.StrListColTypVal(App.SettingsA))
                 );
-                if (L1 != null && L1.Count != 0) {
-                    if (L1[0] == "True") {
+                if (Values != null && Values.Count != 0) {
+                    if (Values[0] == "True") {
                         Return[0] = "True";
                     } else {
-                        Return[1] = L1[1];
+                        Return[1] = Values[1];
                     }
                 }
             } catch { }
