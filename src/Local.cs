@@ -73,7 +73,7 @@ namespace Local
 
         void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            HeightRequest = (double)120;
+            HeightRequest = 120;
         }
     }
 }

@@ -225,7 +225,7 @@ namespace Local
 
         public static async Task<bool> DisplayAlert(string Message)
         {
-            return await ((MultiPage<ContentPage>)App.MainCarousel0).CurrentPage.DisplayAlert("", Message, "Purchase", "OK");
+            return await App.MainCarousel0.CurrentPage.DisplayAlert("", Message, "Purchase", "OK");
         }
 
 		public static async Task<string[]> GuestLocal(string Data)
@@ -577,10 +577,10 @@ namespace Local
                 case 1: RangeFeet = 100; break;//2=Block=100 feet
                 case 2: RangeFeet = 500; break;//3=Several=500 feet
                 case 3: RangeFeet = (int)(0.25 * 5280); break;//4=Near=1320 feet
-                case 4: RangeFeet = (int)(1 * 5280); break;//5=Here=1 mle
-                case 5: RangeFeet = (int)(10 * 5280); break;//6=Town=10 miles
-                case 6: RangeFeet = (int)(50 * 5280); break;//7=Region=50 miles
-                case 7: RangeFeet = (int)(100 * 5280); break;//8=World=100 miles
+                case 4: RangeFeet = 1 * 5280; break;//5=Here=1 mle
+                case 5: RangeFeet = 10 * 5280; break;//6=Town=10 miles
+                case 6: RangeFeet = 50 * 5280; break;//7=Region=50 miles
+                case 7: RangeFeet = 100 * 5280; break;//8=World=100 miles
             }
 
             return RangeFeet;
@@ -588,11 +588,11 @@ namespace Local
 
         public static double MiscLocalDistanceLatitude(int RangeFeet)
         {
-            return (double)RangeFeet / 364320.0;
+            return RangeFeet / 364320.0;
         }
         public static double MiscLocalDistanceLongitude(int RangeFeet, double Latitude)
         {
-            return (double)RangeFeet / 365228.16 / Math.Cos(Latitude * (Math.PI / 180.0));
+            return RangeFeet / 365228.16 / Math.Cos(Latitude * (Math.PI / 180.0));
         }
     }
 

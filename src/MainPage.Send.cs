@@ -178,7 +178,7 @@ namespace Local
             Image UserMenuImageTapped0 = (Image)Sender;
             // The message comes from the image's parent binding context, so the image must sit
             // directly inside the message's templated view.
-            Message Message0 = (Message)((Element)UserMenuImageTapped0.Parent).BindingContext;
+            Message Message0 = (Message)UserMenuImageTapped0.Parent.BindingContext;
             bool ContactDupe = Local.LocalLib.ContactGet(Message0.UserId) != null;
 
             string Action;

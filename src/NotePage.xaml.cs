@@ -89,14 +89,14 @@ namespace Local
                 OnAppearingF = true;
 
                 AppLib.BlurStackLayoutAdd(BlurStackLayout, (int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab, (string)App.SettingsA[21, 3]);
-                ((View)BlurStackLayout).Margin = new Thickness(0, -App.Top, 0, 0);
+                BlurStackLayout.Margin = new Thickness(0, -App.Top, 0, 0);
                 ListViewMargin(true);
             }
 
             // Image Width
-            if (((View)NoteListView).Width != -1)
+            if (NoteListView.Width != -1)
             {
-                SizeImageWidthMax = (int)((View)NoteListView).Width - SizeMarginIndent - SizeMarginRight;
+                SizeImageWidthMax = (int)NoteListView.Width - SizeMarginIndent - SizeMarginRight;
                 SizeImageWidthMax = SizeImageWidthMax > SizeImageWidthMax1 ? SizeImageWidthMax1 : SizeImageWidthMax;
             }
         }
@@ -157,11 +157,11 @@ namespace Local
         {
             if (OnOffF == true)
             {
-                ((View)NoteListView).Margin = new Thickness(0, -((int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab), 0, 0);
+                NoteListView.Margin = new Thickness(0, -((int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab), 0, 0);
             }
             else
             {
-                ((View)NoteListView).Margin = new Thickness(0, -((int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab), 0, 0);
+                NoteListView.Margin = new Thickness(0, -((int)App.Top + App.HeightTitleNavbar + App.HeightTitleTab), 0, 0);
             }
         }
 

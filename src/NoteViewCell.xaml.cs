@@ -128,7 +128,7 @@ namespace Local
 							Media.FileWidthHeight(ref Width0, ref Height0, Note0.ImageFile[Num].ToString());
 							// Width over height, e.g. 400x200 gives 2; a zero height falls back to
 							// 1 so the division cannot fail.
-							var Aspect0 = Height0 != 0 ? (double)Width0 / Height0 : 1;
+							var Aspect0 = Height0 != 0 ? Width0 / Height0 : 1;
 
 							if (Width0 > App.NotePage0.SizeImageWidthMax)
 							{

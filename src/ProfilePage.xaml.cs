@@ -26,7 +26,7 @@ namespace Local
 			App.ProfileModalF = ModalF;
 			// The safe-area top inset is read only on iOS 11 or later; other platforms and older
 			// versions pass 0.
-			App.PageOnAppearing(this, Device.RuntimePlatform == "iOS" && Lib.Lib.ConvertDoubleString(DeviceInfo.VersionString) >= 11 ? ((ContentPage)this).On<iOS>().SafeAreaInsets().Top : 0, NewMainImage, NewNoteImage, TabbarGrid);
+			App.PageOnAppearing(this, Device.RuntimePlatform == "iOS" && Lib.Lib.ConvertDoubleString(DeviceInfo.VersionString) >= 11 ? On<iOS>().SafeAreaInsets().Top : 0, NewMainImage, NewNoteImage, TabbarGrid);
 			PageLib0 = new PageLib(PageGrid, ListListView, MenuStackLayout, CloseStackLayout, BackStackLayout, BlurStackLayout, TabGrid, TabbarGrid, TabLabel0, TabBoxView0, TabLabel1, TabBoxView1, null, null, TabStackLayout, 200, BlurStackLayout, App.HeightTitleTab, null, 0);
 			ProfileLib0 = new ProfileLib(PageLib0, ListListView);
 			PageLib0.BackSet();
@@ -47,7 +47,7 @@ namespace Local
 		public void OnAppearing1()
 		{
 			base.OnAppearing();
-			App.PageOnAppearing(this, Device.RuntimePlatform == "iOS" && Lib.Lib.ConvertDoubleString(DeviceInfo.VersionString) >= 11 ? ((ContentPage)this).On<iOS>().SafeAreaInsets().Top : 0, NewMainImage, NewNoteImage, TabbarGrid);
+			App.PageOnAppearing(this, Device.RuntimePlatform == "iOS" && Lib.Lib.ConvertDoubleString(DeviceInfo.VersionString) >= 11 ? On<iOS>().SafeAreaInsets().Top : 0, NewMainImage, NewNoteImage, TabbarGrid);
 			TabbarGrid.Margin = new Thickness(TabbarGrid.Margin.Left, App.BottomMargin, TabbarGrid.Margin.Right, TabbarGrid.Margin.Bottom);
 			PageLib0.BackSet();
 			PageLib0.TitleSet("t");

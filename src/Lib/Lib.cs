@@ -443,7 +443,7 @@ namespace Lib
             // running and unreachable to TimerStop.
             Clock = new System.Timers.Timer();
             Clock.Interval = Ms;
-            Clock.Elapsed += new ElapsedEventHandler(Method);
+            Clock.Elapsed += Method;
             Clock.Start();
         }
 
