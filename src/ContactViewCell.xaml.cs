@@ -151,10 +151,7 @@ public partial class ContactViewCell : ViewCell
     /// </summary>
     public async void Delete(Contact Contact0)
     {
-        bool AnswerB;
-
-        AnswerB = await App.PlacePage0.DisplayAlert("", "Remove " + Contact0.Name + "?", "Yes", "No");
-        if (AnswerB) { App.PlacePage0.ListDeleteContact(Contact0); }
+        if (await App.PlacePage0.DisplayAlert("", "Remove " + Contact0.Name + "?", "Yes", "No")) { App.PlacePage0.ListDeleteContact(Contact0); }
     }
 
 

@@ -50,8 +50,7 @@ namespace Local
             // The button stays disabled after a request; only focusing the email field enables it
             // again, which also clears the old message.
             AppLib.ButtonDisable(ForgotButton);
-            string sMessage = await Forgot(EmailEntry.Text);
-            MessageLabel.Text = sMessage;
+            MessageLabel.Text = await Forgot(EmailEntry.Text);
         }
 
         async Task<String> Forgot(string Email)

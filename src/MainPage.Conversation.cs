@@ -196,8 +196,7 @@ namespace Local
 
       MiscConversationTextNote(App.AppF1, "", "Please hold on while I contact an expert.", "", "");
 
-      List<string> Result0 = new List<string>();
-      Result0 = await RestService0.Get("AppServiceCustomerRate", "ConversationId=" + SessionConversationId + "&DnleRating=-1&CustomerId=" + App.UserId + "&SourceType=a" + "&Cookie=" + Helpers.Settings.Cookie);
+      List<string> Result0 = await RestService0.Get("AppServiceCustomerRate", "ConversationId=" + SessionConversationId + "&DnleRating=-1&CustomerId=" + App.UserId + "&SourceType=a" + "&Cookie=" + Helpers.Settings.Cookie);
 
       CustomerRateCallback(SessionConversationId, Result0);
     }

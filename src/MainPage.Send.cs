@@ -175,10 +175,10 @@ namespace Local
         /// Image Button Events
         public async System.Threading.Tasks.Task<string> UserMenuImageTapped(object Sender, EventArgs Args)
         {
-            Image UserMenuImageTapped0 = (Image)Sender;
+            Image Image0 = (Image)Sender;
             // The message comes from the image's parent binding context, so the image must sit
             // directly inside the message's templated view.
-            Message Message0 = (Message)UserMenuImageTapped0.Parent.BindingContext;
+            Message Message0 = (Message)Image0.Parent.BindingContext;
             bool ContactDupe = Local.LocalLib.ContactGet(Message0.UserId) != null;
 
             string Action;
@@ -581,8 +581,7 @@ namespace Local
                     case "l":
                         // The range title is built here, and ContactSet then clears contact and
                         // place fields for the public message.
-                        string LocationLocal = Location.DistanceString(Location.MiscLocalDistanceFeetIndex(Range), "w");
-                        string Title = "Public message to everyone " + LocationLocal;
+                        string Title = "Public message to everyone " + Location.DistanceString(Location.MiscLocalDistanceFeetIndex(Range), "w");
                         ContactSet("l", "", "", "", 0, 0, 0, Title);
                         Note = Title;
                         break;
@@ -722,7 +721,7 @@ namespace Local
             string MessageId = Lib.MyMiscCrypto.CreateKey1(8);
             string Note = "Private message to " + ContactUser;
 
-            List<string> ReturnA = await RestService0.Get("AppServiceLocalEnterBeg_A", "LocationContactF=c"
+            return await RestService0.Get("AppServiceLocalEnterBeg_A", "LocationContactF=c"
                 + "&ChatId=" + ChatId
                 + "&UserId=" + App.UserId
                 + "&UserName=" + Uri.EscapeDataString(App.UserName)
@@ -738,8 +737,6 @@ namespace Local
                 + "&ContactUserId=" + ContactUserId
                 + "&PublicPrivateF="
                 + "&Note=" + Uri.EscapeDataString(Note));
-
-            return ReturnA;
         }
 
 

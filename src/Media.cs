@@ -267,9 +267,8 @@ namespace Local
             //Small
             if (MediaStreamSmall != null && MediaStreamSmall.Length > 0)
             {
-                string Filename0 = Filename.Replace("_Large", "_Small");
                 MediaStreamSmall.Position = 0;
-                Rt0 = await UploadFile(MediaStreamSmall, Folder, Filename0);
+                Rt0 = await UploadFile(MediaStreamSmall, Folder, Filename.Replace("_Large", "_Small"));
             }
 
             //Large

@@ -773,9 +773,7 @@ where (a.Location_ContactF='l' or a.Location_ContactF='p') and a.Latitude>{1} an
                     Keywords1 = Lib.Lib.MiscTransRemoveNonalphanumeric(Keywords1).Trim();
                     Keywords1 = System.Text.RegularExpressions.Regex.Replace(Keywords1, @"(\w+)", @"""$1""", RegexOptions.Singleline);
                     Keywords1 = Regex.Replace(Keywords1, @"\s+", " and ", RegexOptions.Singleline);
-                    string WhereKeyword = " and contains (fts.conversation_text, '" + Keywords1 + "') ";
-
-                    Where += WhereKeyword;
+                    Where += " and contains (fts.conversation_text, '" + Keywords1 + "') ";
                 }
                 else
                 {

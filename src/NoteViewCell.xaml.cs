@@ -213,8 +213,7 @@ namespace Local
 
 		private void UserImageTapped(object Sender, EventArgs Args)
 		{
-			Image UserImage = (Image)Sender;
-			Note Note0 = (Note)UserImage.Parent.BindingContext;
+			Note Note0 = (Note)((Image)Sender).Parent.BindingContext;
 
 			if (Note0.UserId != null && Note0.UserId != "")
 			{
@@ -225,8 +224,7 @@ namespace Local
 
 		private void UserLabelTapped(object Sender, EventArgs Args)
 		{
-			Label UserLabel = (Label)Sender;
-			Note Note0 = (Note)UserLabel.Parent.BindingContext;
+			Note Note0 = (Note)((Label)Sender).Parent.BindingContext;
 
 			if (Note0.UserId != null && Note0.UserId != "")
 			{
@@ -237,8 +235,7 @@ namespace Local
 
 		private void UserPhotoStackLayoutTapped(object Sender, EventArgs Args)
 		{
-			StackLayout Sender0 = (StackLayout)Sender;
-			Note Note0 = (Note)Sender0.Parent.BindingContext;
+			Note Note0 = (Note)((StackLayout)Sender).Parent.BindingContext;
 
 			if (Note0.UserId != null && Note0.UserId != "")
 			{

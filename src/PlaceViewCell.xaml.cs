@@ -33,11 +33,9 @@ namespace Local
 
 		private void ListListViewTapped(object Sender, EventArgs Args)
 		{
-			var Interface0 = DependencyService.Get<Interface0>();
-
 			// Taps are ignored while the platform reports action mode so selection does not also
 			// open the place.
-			if (Interface0.ActionMode())
+			if (DependencyService.Get<Interface0>().ActionMode())
 			{
 				return;
 			}

@@ -159,15 +159,13 @@ namespace Local
             Menu.GoMenu();
         }
         async void CloseButtonClicked(object sender, EventArgs args) {
-            bool Check = await CloseButtonClicked1();
-            if (Check) {
+            if (await CloseButtonClicked1()) {
                 Menu.PopModalAsyncOne();
                 Menu.Go(0);
             }
         }
         async void BackButtonClicked(object sender, EventArgs args) {
-            bool Check = await CloseButtonClicked1();
-            if (Check) {
+            if (await CloseButtonClicked1()) {
                 Menu.GoBack();
             }
         }
@@ -255,8 +253,7 @@ namespace Local
                         App.UserPhoto = UserPhoto;
                     }
 
-                    bool MediaUploadPhotoB = await Media0.UploadFileAll("settings", UserPhoto);
-                    if (MediaUploadPhotoB == false) {
+                    if (!await Media0.UploadFileAll("settings", UserPhoto)) {
                         await DisplayAlert("", "Could not upload image.", "OK");
                         if (i == 0) {
                             App.SettingsA[18, 3] = "";
