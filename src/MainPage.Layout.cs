@@ -79,8 +79,8 @@ namespace Local
                 Padding = new Thickness(0)
             };
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0) });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(App.HeightTitleWeegy) });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(App.HeightTitleTitle) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0) });
