@@ -97,7 +97,7 @@ namespace Local.Helpers
         }
 
         /// <summary>
-        /// Defaults to 0 when unset; the shown code places no range on it, so any int written is
+        /// Defaults to 0 when unset; nothing limits its range, so any int written is
         /// stored as is.
         /// </summary>
         public static int LikeHashSetI
