@@ -33,7 +33,8 @@ namespace Local.Tests
             Push(Bob);
             Known("ann");
             Do("tap", "[tap] Local");
-            string S = Chat.Send(" anyone AWAKE? ");
+            Chat.Send(" anyone AWAKE? ");
+            string S = Chat.WaitFor("[label] Yes, right here.");
             Assert.Contains("[label] Yes, right here.", S);
             Assert.DoesNotContain("I need help from an expert", S);
 
